@@ -10,7 +10,7 @@ namespace MiroZo.Server.TrialDisbursement.Data;
 /// </summary>
 public static class DbValue
 {
-    public static string GetString(AdoRecordset rs, string fieldName, bool useTrim = true, bool checkFieldExists = false)
+    public static string GetString(this AdoRecordset rs, string fieldName, bool useTrim = true, bool checkFieldExists = false)
     {
         // Without checkFieldExists, a missing field is left to rs.Value to handle.
         if (checkFieldExists && !rs.FieldExists(fieldName)) return string.Empty;
@@ -21,7 +21,7 @@ public static class DbValue
         return useTrim ? Pas.Trim(s) : s;
     }
 
-    public static int GetInteger(AdoRecordset rs, string fieldName, bool checkFieldExists = false)
+    public static int GetInteger(this AdoRecordset rs, string fieldName, bool checkFieldExists = false)
     {
         if (checkFieldExists && !rs.FieldExists(fieldName)) return 0;
         object? value = rs.Value(fieldName);
@@ -32,7 +32,7 @@ public static class DbValue
         return Convert.ToInt32(value, CultureInfo.InvariantCulture);
     }
 
-    public static decimal GetCurrency(AdoRecordset rs, string fieldName, bool checkFieldExists = false)
+    public static decimal GetCurrency(this AdoRecordset rs, string fieldName, bool checkFieldExists = false)
     {
         if (checkFieldExists && !rs.FieldExists(fieldName)) return decimal.Zero;
         object? value = rs.Value(fieldName);
@@ -40,7 +40,7 @@ public static class DbValue
         return Convert.ToDecimal(value, CultureInfo.InvariantCulture);
     }
 
-    public static double GetReal(AdoRecordset rs, string fieldName, bool checkFieldExists = false)
+    public static double GetReal(this AdoRecordset rs, string fieldName, bool checkFieldExists = false)
     {
         if (checkFieldExists && !rs.FieldExists(fieldName)) return 0.0;
         object? value = rs.Value(fieldName);
@@ -51,7 +51,7 @@ public static class DbValue
     /// <summary>
     /// Date value stored in a double, in OLE-automation date form.
     /// </summary>
-    public static double GetDateTime(AdoRecordset rs, string fieldName, bool checkFieldExists = false)
+    public static double GetDateTime(this AdoRecordset rs, string fieldName, bool checkFieldExists = false)
     {
         if (checkFieldExists && !rs.FieldExists(fieldName)) return 0.0;
         object? value = rs.Value(fieldName);

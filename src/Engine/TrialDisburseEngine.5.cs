@@ -225,6 +225,9 @@ public sealed partial class TrialDisburseEngine : IDisposable
 
         if (Pas.Trim(fOptions.ToCase) != "" && Pas.Trim(fOptions.ToCase) != "-")
             fUserID = "";
+        // WriteDisb, EndFeeCalc and FlagLessMin name the work table from fOptions.UserID, so it
+        // takes the suffix the work tables are made with.
+        fOptions.UserID = fUserID;
 
         // ERROR FILE *****************************************************************
         if (fTempSchema != "")

@@ -2863,11 +2863,11 @@ public sealed partial class TrialDisburseEngine
                         decimal fcFeeCalc = 0.00m;
                         if (fgSFeeMultnotDiv != "Y")
                         {
-                            fcFeeCalc = Pas.ToCurrency(Pas.RoundTo((double)fcAmt * (1.0 / (1.0 - fgRFeeRate) - 1.0), 2));
+                            fcFeeCalc = Pas.ToCurrency(Pas.RoundTo((double)fcAmt * (1.0 / (1.0 - fgRFeeRate) - 1.0), -2));
                         }
                         else
                         {
-                            fcFeeCalc = Pas.ToCurrency(Pas.RoundTo((double)fcAmt * fgRFeeRate, 2));
+                            fcFeeCalc = Pas.ToCurrency(Pas.RoundTo((double)fcAmt * fgRFeeRate, -2));
                         }
 
                         fcFeeAmt = fcFeeCalc;
@@ -2889,7 +2889,7 @@ public sealed partial class TrialDisburseEngine
                         }
                         else if ((fcTotlBalDue == 0.00m || fbTotalRcptsAfter) && sFeeCode != "A" || fcTotalDisbursed > fcTotBaseAddtl)
                         {
-                            fcFeeWk = Pas.ToCurrency(Pas.RoundTo((double)fcAmt / (1.0 - fgRFeeRate) - (double)fcAmt, 2));
+                            fcFeeWk = Pas.ToCurrency(Pas.RoundTo((double)fcAmt / (1.0 - fgRFeeRate) - (double)fcAmt, -2));
                             fcFeeAmt = fcFeeWk;
                         }
                         else if (fsCategory == "B" || fsCategory == "C")
@@ -2898,7 +2898,7 @@ public sealed partial class TrialDisburseEngine
                             {
                                 if (fgSFeeMultnotDiv != "Y")
                                 {
-                                    fcFeeWk = Pas.ToCurrency(Pas.RoundTo((double)fcAmt * (1.0 / (1.0 - fgRFeeRate) - 1.0), 2));
+                                    fcFeeWk = Pas.ToCurrency(Pas.RoundTo((double)fcAmt * (1.0 / (1.0 - fgRFeeRate) - 1.0), -2));
                                     fcFeeAmt = fcFeeWk;
                                 }
                                 else

@@ -1973,6 +1973,7 @@ namespace MiroZo.Server.TrialDisbursement.Engine
                                     {
                                         faClmCurrntPmt[fix] = fcAmtRemng;
                                         Make1Payment(fix);
+                                        fix++;
                                         if (fcAmtRemng <= 0)
                                             fix = fihix;       // quit loop
                                     }

@@ -1,4 +1,3 @@
-using MiroZo.Server.Bankruptcy.Repositories;
 using MiroZo.Server.TrialDisbursement.Data;
 using MiroZo.Server.TrialDisbursement.Engine;
 
