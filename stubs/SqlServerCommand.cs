@@ -65,6 +65,11 @@ public sealed class SqlServerCommand : DbCommand
 
     protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
     {
+        // SQL Server's datetime has no time zone, which is PostgreSQL's timestamp.
+        foreach (NpgsqlParameter parameter in _inner.Parameters)
+            if (parameter.DbType == DbType.DateTime)
+                parameter.NpgsqlDbType = NpgsqlTypes.NpgsqlDbType.Timestamp;
+
         DbDataReader reader = new DataTable().CreateDataReader();
         foreach (string text in TSqlRewriter.Split(CommandText))
         {

@@ -5,6 +5,13 @@ namespace MiroZo.Server.TrialDisbursement.Tests;
 
 public class PrintingTests
 {
+    /// <summary>The words of every page of a PDF, separated by spaces.</summary>
+    internal static string Text(byte[] pdf)
+    {
+        using var document = PdfDocument.Open(pdf);
+        return string.Join(" ", document.GetPages().SelectMany(p => p.GetWords()).Select(w => w.Text));
+    }
+
     [Fact]
     public void OneDocumentBecomesOnePdfWithItsNegativeAmountInRed()
     {
@@ -23,10 +30,9 @@ public class PrintingTests
         Assert.Equal("Title", document.Title);
         Assert.Equal("out/report.pdf", document.RequestedPath);
         Assert.Empty(report.Failures);
+        Assert.Contains("Banner", Text(document.Content));
+        Assert.Contains("-$12.50", Text(document.Content));
         using var pdf = PdfDocument.Open(document.Content);
-        string text = string.Join(" ", pdf.GetPage(1).GetWords().Select(w => w.Text));
-        Assert.Contains("Banner", text);
-        Assert.Contains("-$12.50", text);
         Assert.Contains(pdf.GetPage(1).Letters, l => l.Value == "$" && l.Color.ToRGBValues() == (1, 0, 0));
     }
 

@@ -176,9 +176,11 @@ public sealed class DisplayReportPrinter
         var query = new SqlList();
         if (mthEnd)
         {
-            query.Add("SELECT CurrDisburse.*,Creditors.Name ");
+            query.Add("SELECT CurrDisburse.*,DClmNum as Claimnumber,Creditors.Name,FundstoClerk,CredPetnName,AmtToPay,PrinPdToDate,DirectAmt ");
             query.Add("FROM CurrDisburse");
             query.Add("LEFT OUTER JOIN Creditors ON DCredNumb = Creditornum ");
+            query.Add("LEFT OUTER JOIN Claims ON DCaseNum = CaseId AND Substring(DClmNum,1,3) = ClaimNumber AND Substring(DClmNum,4,1) = SplitCode");
+            query.Add("LEFT OUTER JOIN CreditorPetitionNames ON DCaseNum = CredPetnCaseid AND substring(DClmNum,1,3) = CredPetnClaimNumber ");
             query.Add("ORDER BY DCaseNum,DClmNum");
         }
         else
