@@ -118,11 +118,11 @@ public sealed partial class TrialDisburseEngine : IDisposable
     }
 
     /// <summary>
-    /// A claim has a graduated schedule when it pays InitialPmtAmt for its first MonthstoCvt
-    /// payments and FixedPmtAmt after them. faGradPmtSchedule is filled by payment number, the
-    /// last payment lowered so the schedule ends at AmtToPay; fiClmPmtIdx becomes the first
-    /// payment paidToDate does not cover, fgcCurrentPayment and pmtAmt its amount. Returns false,
-    /// leaving everything as it was, for a claim without a schedule.
+    /// Fills faGradPmtSchedule by payment number from the claim's row: InitialPmtAmt for its first
+    /// MonthstoCvt payments, FixedPmtAmt after them, the last payment lowered so the schedule ends
+    /// at AmtToPay. fiClmPmtIdx becomes the first payment paidToDate does not cover and
+    /// fgcCurrentPayment its amount. Returns true, with pmtAmt set to that amount, when the claim
+    /// has a graduated schedule, that is initial payments before the fixed ones.
     /// </summary>
     private bool HowManyClaimPayments(string caseNo, string claimNo3, string splitCode, string classCd,
         decimal arrears, decimal paidToDate, double startPmtDate, ref decimal pmtAmt)
@@ -132,12 +132,10 @@ public sealed partial class TrialDisburseEngine : IDisposable
             "where CaseId = @case and ClaimNumber = @claim and SplitCode = @split",
             ("@case", caseNo), ("@claim", claimNo3), ("@split", splitCode));
         decimal initial = rs.Eof ? 0m : DbValue.GetCurrency(rs, "InitialPmtAmt");
-        int initialCount = rs.Eof ? 0 : DbValue.GetInteger(rs, "MonthstoCvt");
+        int initialCount = rs.Eof || initial <= 0m ? 0 : DbValue.GetInteger(rs, "MonthstoCvt");
         decimal fixedPmt = rs.Eof ? 0m : DbValue.GetCurrency(rs, "FixedPmtAmt");
         decimal amtToPay = rs.Eof ? 0m : DbValue.GetCurrency(rs, "AmtToPay");
         rs.Close();
-        if (initial <= 0m || initialCount <= 0)
-            return false;
 
         // A claim with nothing to pay off (an ongoing class C claim) runs the whole schedule.
         decimal left = amtToPay > 0m ? amtToPay : decimal.MaxValue;
@@ -157,6 +155,9 @@ public sealed partial class TrialDisburseEngine : IDisposable
         }
 
         fgcCurrentPayment = faGradPmtSchedule[fiClmPmtIdx];
+        if (initialCount <= 0)
+            return false;
+
         pmtAmt = fgcCurrentPayment;
         fgbGradClmPmtsExist = true;
         return true;
