@@ -1,6 +1,4 @@
 // Stand-in for SQL Server: turns the T-SQL the library sends into PostgreSQL statements.
-using System.Text;
-
 namespace SqlServerStandIn;
 
 /// <summary>One T-SQL statement rewritten: PostgreSQL text, a procedure call, or a SET ROWCOUNT.</summary>
@@ -95,7 +93,7 @@ internal static class TSqlRewriter
             // rtrim returns text, where ' ' is not blank as it is for T-SQL.
             else if (tok.Kind == Kind.Str && tok.Text.Trim('\'').Trim().Length == 0 && tok.Text.Length > 2
                      && Prev(t, i) is int cmp && t[cmp].Text is "<>" or "!=" or "=" && Prev(t, cmp) is int close
-                     && t[close].Text == ")" && t[Open(t, close) - 1].Is("rtrim"))
+                     && t[close].Text == ")" && Open(t, close) > 0 && t[Open(t, close) - 1].Is("rtrim"))
                 t[i] = new Tok(Kind.Str, "''");
         }
 
