@@ -70,12 +70,12 @@ public sealed class SqlServerCommand : DbCommand
             if (parameter.DbType == DbType.DateTime)
                 parameter.NpgsqlDbType = NpgsqlTypes.NpgsqlDbType.Timestamp;
 
-        DbDataReader reader = new DataTable().CreateDataReader();
+        DbDataReader? reader = null;
         foreach (string text in TSqlRewriter.Split(CommandText))
         {
-            reader.Dispose();
+            reader?.Dispose();
+            reader = null;
             RewrittenStatement statement = TSqlRewriter.Rewrite(text, _connection.RowCount);
-            reader = new DataTable().CreateDataReader();
             if (statement.RowCount is int rowCount)
                 _connection.RowCount = rowCount;
             else if (statement.Procedure is not null)
@@ -87,7 +87,8 @@ public sealed class SqlServerCommand : DbCommand
             }
         }
 
-        return reader;
+        // A batch that ends in a procedure call or SET ROWCOUNT returns no rows.
+        return reader ?? new DataTable().CreateDataReader();
     }
 
     protected override void Dispose(bool disposing)
