@@ -31,10 +31,14 @@ public class SingleCaseTrialTests
     {
         var db = new TrusteeDatabase("missing");
         using TrialDisburseEngine engine = db.Engine();
+        engine.Run(Case("13-00001"));
+        using (var connection = db.Open())
+            WorkTableCleanup.Drop(connection, engine.TempSchema, engine.UserID);
 
         engine.Run(Case("13-99999"));
 
         Assert.Equal("The selected case does not exist or has no claims entered to it.", Assert.Single(db.Messages));
+        Assert.False(engine.DisburseOk);
         Assert.Empty(db.Rows("select tablename from pg_tables where schemaname = 'twtemp' and tablename like '%test'"));
     }
 

@@ -77,6 +77,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
             if (rs.Eof)
             {
                 ShowMessage("The selected case does not exist or has no claims entered to it.");
+                fDisburseOk = false;
                 return;
             }
             rs.Close();
