@@ -61,11 +61,13 @@ internal static class TSqlRewriter
 
         if (first == "SET" && words.Count == 3 && words[1].Is("ROWCOUNT"))
             return new RewrittenStatement(null, null, [], int.Parse(words[2].Text));
-        if (first is "EXEC" or "EXECUTE" || (words.Count == 1 && BareProcedures.Contains(words[0].Text)))
+        bool exec = first is "EXEC" or "EXECUTE";
+        if (exec || (words.Count == 1 && BareProcedures.Contains(words[0].Text)))
         {
-            var args = words.Skip(first is "EXEC" or "EXECUTE" ? 2 : 1).Where(x => x.Text != ",")
+            int name = exec ? 1 : 0;
+            var args = words.Skip(name + 1).Where(x => x.Text != ",")
                 .Select(x => x.Kind == Kind.Str ? x.Text[1..^1].Replace("''", "'") : x.Text).ToList();
-            return new RewrittenStatement(null, first is "EXEC" or "EXECUTE" ? words[1].Text : words[0].Text, args, null);
+            return new RewrittenStatement(null, words[name].Text, args, null);
         }
 
         if (first == "INSERT" && !words[1].Is("INTO")) InsertAfter(t, t.IndexOf(words[0]), "INTO");
