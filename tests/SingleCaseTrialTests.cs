@@ -51,6 +51,7 @@ public class SingleCaseTrialTests
 
         using var connection = db.Open();
         TrialDisbursementDetail detail = new TrialDisbursementDetailReader().Read(connection, engine);
+        Assert.Throws<ArgumentException>("tempSchema", () => new TrialDisbursementDetailReader().Read(connection, "TWTemp..", engine.UserID, new(engine.DebtorName, 0m, 0m, 0)));
         IReadOnlyList<string> notes = WorkTableCleanup.Drop(connection, engine.TempSchema, engine.UserID);
 
         Assert.Equal(["0010 Internal Revenue Service 300", "0020 First Bank 400", "0030 Card Services 200", "TRS0 Chapter 13 Trustee 100"],

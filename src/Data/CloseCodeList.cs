@@ -11,26 +11,18 @@ public sealed class CloseCodeList
 
     public CloseCodeList(TrusteeConnection connection)
     {
-        // Any failure while reading is swallowed, so the list may hold only the rows read before
-        // it, or none; callers cannot tell a short list from a failed read.
-        try
+        // A failure while reading reaches the caller, so a short list is never a failed read.
+        var rs = connection.Execute("select * from codeslist where codeskey like 'CLOS%' order by codesdescrp asc");
+        while (!rs.Eof)
         {
-            var rs = connection.Execute("select * from codeslist where codeskey like 'CLOS%' order by codesdescrp asc");
-            while (!rs.Eof)
-            {
-                _items.Add(new CloseCode(
-                    DbValue.GetString(rs, "CodesKey", useTrim: false),
-                    DbValue.GetString(rs, "CodesDescrp", useTrim: false),
-                    DbValue.GetString(rs, "CodesAction", useTrim: false)));
-                // Without advancing, the loop never reaches Eof and never ends.
-                rs.MoveNext();
-            }
-            rs.Close();
+            _items.Add(new CloseCode(
+                DbValue.GetString(rs, "CodesKey", useTrim: false),
+                DbValue.GetString(rs, "CodesDescrp", useTrim: false),
+                DbValue.GetString(rs, "CodesAction", useTrim: false)));
+            // Without advancing, the loop never reaches Eof and never ends.
+            rs.MoveNext();
         }
-        catch
-        {
-            // swallow; the list keeps whatever was read before the failure
-        }
+        rs.Close();
     }
 
     public int ItemCount => _items.Count;

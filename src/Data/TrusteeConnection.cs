@@ -72,8 +72,11 @@ public sealed class TrusteeConnection : IDisposable
         try { reader = command.ExecuteReader(); }
         catch { command.Dispose(); throw; }
 
-        // From here the recordset owns both the command and the reader.
-        var rs = new AdoRecordset(command, reader, _useClientCursor);
+        // From here the recordset owns both the command and the reader; if its first read throws,
+        // they are disposed here.
+        AdoRecordset rs;
+        try { rs = new AdoRecordset(command, reader, _useClientCursor); }
+        catch { reader.Dispose(); command.Dispose(); throw; }
         // Only a server-cursor recordset with rows is tracked; an empty one is not kept for
         // closing later.
         if (!_useClientCursor && !rs.Eof)

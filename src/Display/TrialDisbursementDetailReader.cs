@@ -45,8 +45,9 @@ public sealed class TrialDisbursementDetailReader
         ArgumentNullException.ThrowIfNull(header);
 
         // The token is sanitised before it is spliced into the work-table names. The temp schema
-        // is inserted exactly as given.
+        // must be blank or a plain identifier and its dot.
         var userIdToken = WorkTableSuffix.Sanitize(workTableToken);
+        tempSchema = WorkTableSuffix.SchemaPrefix(tempSchema);
 
         var items = new SqlList();
 

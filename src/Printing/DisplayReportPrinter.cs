@@ -185,6 +185,7 @@ public sealed class DisplayReportPrinter
         }
         else
         {
+            tempSchema = WorkTableSuffix.SchemaPrefix(tempSchema);
             query.Add("SELECT DcaseNum as  Caseid, DClmNum as Claimnumber,");
             query.Add("DCredNumb,");
             query.Add("Creditors.Name,CredPetnname,");
@@ -199,7 +200,7 @@ public sealed class DisplayReportPrinter
             query.Add($"LEFT OUTER JOIN CreditorPetitionNames ON {tempSchema}[CurrDisburseWk{safeUserId}].DCaseNum = CredPetnCaseid AND substring({tempSchema}[CurrDisburseWk{safeUserId}].DClmNum,1,3) = CredPetnClaimNumber ");
             query.Add("ORDER BY DCaseNum,DClmNum");
         }
-        AdoRecordset q = connection.Execute(query.Text);
+        using AdoRecordset q = connection.Execute(query.Text);
 
         decimal bkPrinTot = default;
         decimal bkAccruTot = default;
@@ -307,7 +308,7 @@ public sealed class DisplayReportPrinter
             }
             else if (classCode == "C" && distAmt == 0)
             {
-                Text(36.08, "CONTINUING");
+                Text(129, "CONTINUING");
             }
 
             PrintRtAdj(155, disburseArrears);
@@ -359,8 +360,8 @@ public sealed class DisplayReportPrinter
         _yPt += LineHeightPt * 2.0;
         Text(20, $"Program {data.VersionText}");
 
-        // The recordset is closed only after all lines print. An exception on the way skips this
-        // close.
+        // The recordset is closed once all lines print; an exception on the way closes it through
+        // the using.
         q.Close();
     }
 }
