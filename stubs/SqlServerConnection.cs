@@ -66,7 +66,9 @@ public sealed class SqlServerConnection(string connectionString) : DbConnection
             create.ExecuteNonQuery();
         }
 
-        string connection = new NpgsqlConnectionStringBuilder(ServerConnectionString) { Database = name }.ConnectionString;
+        // Unpooled, so a closed connection leaves the server and many databases stay under its
+        // connection limit.
+        string connection = new NpgsqlConnectionStringBuilder(ServerConnectionString) { Database = name, Pooling = false }.ConnectionString;
         using var database = new SqlServerConnection(connection);
         database.Open();
         using (var concat = new NpgsqlCommand("CREATE OPERATOR public.+ (LEFTARG = text, RIGHTARG = text, FUNCTION = textcat)", database.Inner))

@@ -76,6 +76,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
             rs = fSelectConnection.Execute(asql);
             if (rs.Eof)
             {
+                rs.Close();
                 ShowMessage("The selected case does not exist or has no claims entered to it.");
                 fDisburseOk = false;
                 return;
@@ -732,10 +733,9 @@ public sealed partial class TrialDisburseEngine : IDisposable
 
         builder.Clear();
         builder.Add("select Caseid,XBal = sum(AmttoPay - PrinPdtoDate - DirectAmt) into #ClmDebtWork3");
-        // AND binds tighter than OR here, and a hold code cannot be both 'S' and ' '. The hold
-        // filter is kept exactly as written.
-        builder.Add("From " + fTempSchema + "[TrialClaim" + fUserID + "] where ClassModfy = 'X' OR NoFee = 'Y'");
-        builder.Add("AND (HoldCode = 'O' OR HoldCode = 'S' AND HoldCode = ' ')");
+        // No-fee claims (modifier 'X' or NoFee 'Y') count when unheld or held as 'O' or 'S'.
+        builder.Add("From " + fTempSchema + "[TrialClaim" + fUserID + "] where (ClassModfy = 'X' OR NoFee = 'Y')");
+        builder.Add("AND (HoldCode = 'O' OR HoldCode = 'S' OR HoldCode = ' ')");
         builder.Add("   Group by CaseId");
         builder.Add("   Order by Caseid");
         fExecConnection.Execute(builder.Text);
@@ -829,6 +829,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
                 builder.Add(",0");
             fExecConnection.Execute(builder.Text);
         }
+        rs.Close();
         builder.Clear();
 
         // if backout is being used and we are backing out creditor refunds...
@@ -929,9 +930,9 @@ public sealed partial class TrialDisburseEngine : IDisposable
         if (!fOptions.RunSilent)
             SetProgress("Updating secured balance", 0);
         builder.Clear();
-        // A global ## temp table is used, so two runs at once would collide on ##SecBalWork.
+        // A local # temp table, so two runs at once each have their own #SecBalWork.
         builder.Add("select Caseid,SecBalance = sum(amttopay - prinpdtodate - directamt),SecHeldAmt = sum(objamount),SecFixedPmts = sum(FixedPmtAmt)");
-        builder.Add(" INTO ##SecBalWork ");
+        builder.Add(" INTO #SecBalWork ");
         builder.Add("FROM " + fTempSchema + "[TrialClaim" + fUserID + "]");
         sqlString = "WHERE HoldCode In (' ', 'S', 'O')";
         sqlString += " AND PmtSeq < '90'";
@@ -955,10 +956,10 @@ public sealed partial class TrialDisburseEngine : IDisposable
         builder.Clear();
         builder.Add("UPDATE " + fTempSchema + "[TrialCase" + fUserID + "] ");
         builder.Add("Set TotalSecuredBalance = SecBalance");
-        builder.Add("FROM ##SecBalWork WHERE Caseid = Casenumber ");
+        builder.Add("FROM #SecBalWork WHERE Caseid = Casenumber ");
         fSubSelectConnection.Execute(builder.Text);
         builder.Clear();
-        builder.Add("Drop table ##SecBalWork");
+        builder.Add("Drop table #SecBalWork");
         fSubSelectConnection.Execute(builder.Text);
 
         if (!fOptions.RunSilent)
@@ -973,10 +974,8 @@ public sealed partial class TrialDisburseEngine : IDisposable
 
         builder.Clear();
         builder.Add("SELECT CaseNumber, ");
-        // This column list is missing a comma after the second "Term", so SQL Server reads it as
-        // "Term AS HoldStatus". The HoldStatus value read in the loop therefore comes from Term.
         builder.Add(fTempSchema + "[TrialCase" + fUserID + "].Status,Term,ClosingStatus,FundsAvail,");
-        builder.Add("PendingStatus, BaseAmt,FirstMtgDate,Term");
+        builder.Add("PendingStatus, BaseAmt,FirstMtgDate,Term,");
         builder.Add("HoldStatus,BarDate,ConfirmDate,FiledDate,PlanFiledDate,ClosedDate, ");
         builder.Add("TotalDisbursed,TotalDebt,TotalObjectn,TotalRefundAmt,TotalSecuredBalance,");
         builder.Add("DStartPmtDAte=" + fTempSchema + "[TrialCase" + fUserID + "].StartPmtDate,");
@@ -1125,11 +1124,12 @@ public sealed partial class TrialDisburseEngine : IDisposable
             // The payoff target is the base amount plus any added amount. When secured claims are
             // paid after the base, the open secured balance and interest already paid are added to
             // it.
+            baseamt = MiscFunctions.Decimal2(DbValue.GetCurrency(rs, "BaseAmt"));
             calcAmtToPay = baseamt + addtlAmtToPay;
             if ((fPaySecuredAfterBase == "Y") && (totalSecuredBalance > decimal.Zero))
             {
-                // baseamt is changed on every claim row of the case. Each later claim of the same
-                // case adds the secured balance and interest again.
+                // baseamt is read again for every claim row, so the secured balance and interest
+                // are added once.
                 baseamt = baseamt + totalSecuredBalance + fTotalIntPd;
                 calcAmtToPay = calcAmtToPay + totalSecuredBalance + fTotalIntPd;
             }
@@ -1228,7 +1228,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
                 else if (fArrearsDefault == "Q")
                     arrearsStartDate = lstpaydate + 30.0;
                 else if (fArrearsDefault == "S")
-                    arrearsStartDate = DelphiDate.StrToDate(sstartpmtdate);
+                    arrearsStartDate = Pas.Trim(sstartpmtdate) == "" ? 0.0 : DelphiDate.StrToDate(sstartpmtdate);
                 else if (fArrearsDefault == "C")
                     arrearsStartDate = confirmDate;
 
@@ -1437,8 +1437,8 @@ public sealed partial class TrialDisburseEngine : IDisposable
                     if ((frStartPmtDate > 0.0) && (startIntDate == 0.0) && (fInterestDefault != "P") && (fInterestDefault != "Q"))
                         sTemp1 = DelphiDate.DateToStr(frStartPmtDate);
 
-                    // fInterestDefault is a field and is rewritten here: G becomes F, Q becomes P,
-                    // A/D becomes C. That change applies to every later claim and case in the run.
+                    // fInterestDefault is a field and is rewritten here: G becomes F, Q becomes P.
+                    // That change applies to every later claim and case in the run.
                     if (fInterestDefault == "G")
                     {
                         fInterestDefault = "F";
@@ -1473,7 +1473,6 @@ public sealed partial class TrialDisburseEngine : IDisposable
                     }
                     else if ((fInterestDefault == "A") || (fInterestDefault == "D"))
                     {
-                        fInterestDefault = "C";
                         addIntforNoMtg = true;
                         sTemp1 = DelphiDate.DateToStr(confirmDate);
                     }
@@ -1606,10 +1605,10 @@ public sealed partial class TrialDisburseEngine : IDisposable
             if (confirmDate < 0.0)
                 dispCode = "";
 
-            // A post-confirmation 'Q' claim with a sequence after the adequate-protection sequence
-            // is split into a new row. Inside this block dispCode is always "Q", so the branches
-            // that test for a value other than "Q" cannot match.
-            if ((Pas.Trim(dispCode) == "Q") && (confirmDate > 10.0))
+            // A post-confirmation 'Q' claim with a digit split code and a sequence after the
+            // adequate-protection sequence is split into a new row. Inside this block dispCode is
+            // always "Q", so the branches that test for a value other than "Q" cannot match.
+            if ((Pas.Trim(dispCode) == "Q") && (confirmDate > 10.0) && (splitCode.Length == 1) && char.IsAsciiDigit(splitCode[0]))
             {
                 if ((arrMoPmtAmt > decimal.Zero) || (fcClmArrearsAmt < decimal.Zero))
                 {
@@ -1652,8 +1651,8 @@ public sealed partial class TrialDisburseEngine : IDisposable
                         builder.Add("SELECT ");
                         builder.Add("CaseId,ClaimNumber,");
                         // The new row's split code is the original split code moved into a second
-                        // range: 0 becomes 9, and 1–9 become A–I. Any other split code leaves no
-                        // value, and the INSERT fails.
+                        // range: 0 becomes 9, and 1–9 become A–I. A claim with any other split
+                        // code is not split.
                         if (splitCode == "0")
                             builder.Add("'9',");
                         else if (splitCode == "1")

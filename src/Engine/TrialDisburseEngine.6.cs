@@ -204,6 +204,8 @@ public sealed partial class TrialDisburseEngine : IDisposable
             {
                 fcAmount = currDisbAmt + currIntAmt + fcFee - fcRlsdFunds;
                 fcFee = fcFee - fcAmount;
+                if (fcFee < decimal.Zero)
+                    fcFee = new decimal(0, 0, 0, false, 1);
             }
 
             fcTotFeePd = fcTotFeePd + fcFee;
@@ -261,6 +263,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
             // inserted. Otherwise the amounts are added onto the row already there.
             if (fRstCurrDisbK.Eof)
             {
+                fRstCurrDisbK.Close();
                 // INSERT new disbursement
                 if (fsClass == "R")
                     fcTotalCurrentRefunds = fcTotalCurrentRefunds + currDisbAmt;
@@ -354,6 +357,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
                 currRlsdFunds = currRlsdFunds + fcRlsdFunds;
                 feeAmt        = MiscFunctions.Decimal2(DbValue.GetCurrency(fRstCurrDisbK, "DFeeAmount", false));
                 fcArrears     = MiscFunctions.Decimal2(DbValue.GetCurrency(fRstCurrDisbK, "DArrears", false));
+                fRstCurrDisbK.Close();
 
                 // Arrears on the stored row are reduced by this payment unless it is held as O or
                 // S.
@@ -440,12 +444,11 @@ public sealed partial class TrialDisburseEngine : IDisposable
 
                 string tempObjrfd = objrfdflag;
                 // On a tax-refund rerun, a total below the minimum disbursement is flagged "P".
-                // The update still matches the row by the blank flag it was stored under.
+                // The update still matches the row by the flag it was found under.
                 if (fgbTaxRefundUnsecuredRerun && fcCurrDisbAmt < fcMinDisburse &&
                     objrfdflag != "O" && objrfdflag != "S")
                 {
                     objrfdflag = "P";
-                    tempObjrfd = "";
                 }
 
                 if (fOptions.MthEnd)
@@ -470,9 +473,11 @@ public sealed partial class TrialDisburseEngine : IDisposable
                     sqlUpdate.Add("DunsecuredPaidIntTR = CONVERT(money, '" + Pas.CurrToStr(uPaidIntTR) + "'),");
                 }
 
+                sqlUpdate.Add("DObjRfd = '" + QuoteSqlText(objrfdflag) + "',");
                 sqlUpdate.Add("DFeeAmount = CONVERT(money, '" + Pas.CurrToStr(feeAmt) + "')");
                 sqlUpdate.Add("WHERE DCaseNum = '" + QuoteSqlText(caseWork) + "'");
                 sqlUpdate.Add("AND DClmNum = '" + QuoteSqlText(clmNum) + "' AND dobjrfd = '" + QuoteSqlText(tempObjrfd) + "'");
+                sqlUpdate.Add("AND DFee = '" + QuoteSqlText(fsNewFee) + "'");
                 fSelectConnection.Execute(sqlUpdate.Text);
             }
         }
@@ -647,6 +652,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
                 }
 
                 sqlLocal2.Add("claims where dcasenum = '" + QuoteSqlText(fsCaseWork) + "'");
+                sqlLocal2.Add("AND DfeeAmount > 0.00");
                 sqlLocal2.Add("order by (DDisbPrinAmt + DDisbIntAmt)desc");
                 q = fSelectConnection.Execute(sqlLocal2.Text);
 
@@ -694,7 +700,10 @@ public sealed partial class TrialDisburseEngine : IDisposable
             // A remainder of up to 0.05 is added to the fee so the case ends the run with nothing
             // left over.
             if (fcAmtRemng > new decimal(0, 0, 0, false, 1) && fcAmtRemng <= new decimal(5, 0, 0, false, 2))
+            {
                 fcCurrentFee = fcTotFeePd + fcAmtRemng;
+                fcAmtRemng = new decimal(0, 0, 0, false, 1);
+            }
 
             fcCurrIntAmt = new decimal(0, 0, 0, false, 1);
 

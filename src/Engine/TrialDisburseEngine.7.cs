@@ -201,8 +201,11 @@ public sealed partial class TrialDisburseEngine : IDisposable
 			sqlStr.Add(" and (DDisbPrinAmt + DDisbIntAmt) > 0.00");
 			this.fSelectConnection.Execute(sqlStr.Text);
 			sqlStr.Clear();
+			// A case can have a trs0 row under each fee flag; only the one with the lowest flag
+			// takes the amount, so it is added once.
 			sqlStr.Add("update currdisburse set DDisbPrinAmt = DDisbPrinAmt + amt from #work20");
 			sqlStr.Add("where currdisburse.dcasenum = #work20.dcasenum and dclmnum = 'TRS0'");
+			sqlStr.Add("and DFee = (select min(DFee) from currdisburse t where t.dcasenum = #work20.dcasenum and t.dclmnum = 'TRS0')");
 			this.fSelectConnection.Execute(sqlStr.Text);
 			sqlStr.Clear();
 			// A case with no TRS0 row gets one carrying the debtor amount; distinct stops one row
@@ -225,6 +228,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
 			// not lose the amount.
 			sqlStr.Add("update currdisburse set DDisbPrinAmt = 0, DDisbIntAmt = 0 from #work20");
 			sqlStr.Add("where Dcrednumb = 'DEBTOR' and (DDisbPrinAmt + DDisbIntAmt) < Convert(money,'" + Pas.CurrToStr(this.fgcDebtorMintoDisburse) + "')");
+			sqlStr.Add(" and (DDisbPrinAmt + DDisbIntAmt) > 0.00");
 			this.fSelectConnection.Execute(sqlStr.Text);
 			sqlStr.Clear();
 			sqlStr.Add("drop table #work20");
@@ -240,19 +244,19 @@ public sealed partial class TrialDisburseEngine : IDisposable
 		{
 			//*************************** for interim run *************************************************
 			sqlStr.Clear();
-			// Unlike the month-end branch, debtor rows of zero or less are also picked up here,
-			// but the first row returned must be above zero for any change to be made.
+			// As in the month-end branch, only debtor rows above zero are picked up, so the
+			// first row returned is above zero whenever there is one.
 			sqlStr.Add("select dcasenum,amt=(DDisbPrinAmt + DDisbIntAmt) into #work20 from " + (this.fTempSchema + "[currdisburseWk") + this.fOptions.UserID + "]");
 			sqlStr.Add("where Dcrednumb = 'DEBTOR' and (DDisbPrinAmt + DDisbIntAmt) < convert(money,'" + Pas.CurrToStr(this.fgcDebtorMintoDisburse) + "')");
+			sqlStr.Add(" and (DDisbPrinAmt + DDisbIntAmt) > 0.00");
 			this.fSelectConnection.Execute(sqlStr.Text);
 			sqlStr.Clear();
 			sqlStr.Add("select dcasenum,amt=(DDisbPrinAmt + DDisbIntAmt) from " + (this.fTempSchema + "[currdisburseWk") + this.fOptions.UserID + "]");
 			sqlStr.Add("where Dcrednumb = 'DEBTOR' and (DDisbPrinAmt + DDisbIntAmt) < convert(money,'" + Pas.CurrToStr(this.fgcDebtorMintoDisburse) + "')");
+			sqlStr.Add(" and (DDisbPrinAmt + DDisbIntAmt) > 0.00");
 			qrySelect = this.fSelectConnection.Execute(sqlStr.Text);
 			if (!qrySelect.Eof)
 			{
-				// Only the first returned row's amount is checked; if it is zero or less nothing
-				// is moved, even for other cases.
 				am = DbValue.GetCurrency(qrySelect, "Amt", false);
 			}
 
@@ -262,6 +266,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
 				sqlStr.Clear();
 				sqlStr.Add("update " + (this.fTempSchema + "[currdisbursewk") + this.fOptions.UserID + "] set DDisbPrinAmt = 0, DDisbIntAmt = 0 from #work20");
 				sqlStr.Add("where Dcrednumb = 'DEBTOR' and (DDisbPrinAmt + DDisbIntAmt) < convert(money,'" + Pas.CurrToStr(this.fgcDebtorMintoDisburse) + "')");
+				sqlStr.Add(" and (DDisbPrinAmt + DDisbIntAmt) > 0.00");
 				this.fSelectConnection.Execute(sqlStr.Text);
 				// insert trs0 claim
 				sqlStr.Clear();
@@ -270,16 +275,17 @@ public sealed partial class TrialDisburseEngine : IDisposable
 				qrySelect = this.fSelectConnection.Execute(sqlStr.Text);
 				if (!(qrySelect.Eof))
 				{
-					// add debtor amt to exisiting trs0 claim
+					// add debtor amt to exisiting trs0 claim, once: to the row with the lowest fee flag
 					qrySelect.Close();
 					sqlStr.Clear();
 					sqlStr.Add("update " + (this.fTempSchema + "[currdisbursewk") + this.fOptions.UserID + "] set DDisbPrinAmt = DDisbPrinAmt + amt from #work20");
 					sqlStr.Add("where " + (this.fTempSchema + "[currdisbursewk") + this.fOptions.UserID + "].dcasenum = #work20.dcasenum and dclmnum = 'TRS0'");
+					sqlStr.Add("and DFee = (select min(DFee) from " + (this.fTempSchema + "[currdisbursewk") + this.fOptions.UserID + "] t where t.dcasenum = #work20.dcasenum and t.dclmnum = 'TRS0')");
 					this.fSelectConnection.Execute(sqlStr.Text);
 				}
-				else
+				// The cases that still have no trs0 claim get a new one with the debtor amt, also when
+				// other cases had one.
 				{
-					// new trs0 claim with debtor amt
 					sqlStr.Clear();
 					sqlStr.Add("INSERT INTO " + (this.fTempSchema + "[CurrDisburseWk") + this.fOptions.UserID + "]");
 					sqlStr.Add("(DCredNumb, DCaseNum,");
