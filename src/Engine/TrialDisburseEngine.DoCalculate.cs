@@ -285,12 +285,14 @@ public sealed partial class TrialDisburseEngine
             // write-out, but FlagLessMin still runs.
             if (fgbTaxRefundUnsecuredRerun && fc01.Eof)
             {
+                fc01.Close();
                 fbTaxRerunEmpty = true;
                 break;
             }
 
             if (fc01.Eof)
             {
+                fc01.Close();
                 ShowMessage("No disburseable records found.  Check the request parameters.  ");
                 return;
             }
@@ -1145,6 +1147,7 @@ public sealed partial class TrialDisburseEngine
                                         fb02.Add("WHERE RcpthistCasekey = '" + SqlText(fCaseNo) + "' and codeskey like 'CASH%' and codesaction in ('5') ");
                                         adoRecordset = fSelectConnection.Execute(fb02.Text);
                                         fcNonDelqRcpts = DbValue.GetCurrency(adoRecordset, "TotalNonDelqRcpts", false);
+                                        adoRecordset.Close();
                                     }
 
                                     if (fsFwdProrateAllow == "Y" && fcPmtAmtTotal > 0.00m && fbClosing == false && fsClosingStatus != "Y" && frConfirmedDate > 0.0)
@@ -2844,11 +2847,15 @@ public sealed partial class TrialDisburseEngine
                     fcTotalDebt = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalDebt", false));
                     string sBaseToDisburseZero = DbValue.GetString(fc01, "BasetoDisburseZero", true, false);
                     string sBaseExceeded = DbValue.GetString(fc01, "BaseExceeded", true, false);
-                    if (DbValue.GetString(fc01, "TranType", true, false) == "F")
-                    {
-                        fbTotalRcptsAfter = true;
-                    }
+                    // The row's own case had receipts after close when its rows carry "R", the
+                    // transaction type the run gives them then.
+                    string sTranType = DbValue.GetString(fc01, "TranType", true, false);
+                    fbTotalRcptsAfter = sTranType == "F" || sTranType == "R";
 
+                    // The base figures are the row's own case's, taken afresh for each row, not
+                    // those the last case of the run left behind.
+                    fcBaseAmount = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "BaseAmt", false));
+                    fcBaseToDisburse = sBaseToDisburseZero == "1" ? 0.00m : fcTotBaseAddtl - fcTotalDisbursed;
                     if (fcBaseAmount > 0.00m && fsCategory != "P")
                     {
                         fcBaseToDisburse -= fcFeeAmt;

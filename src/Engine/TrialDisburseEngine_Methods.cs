@@ -280,9 +280,8 @@ namespace MiroZo.Server.TrialDisbursement.Engine
                     // must round or the decimal place will have greater precision
                     wOver = MiscFunctions.Decimal2(wOver);
 
-                    // lcRvrsdFee is given the net over amount here, not a rate product. It is
-                    // added to the reserve below exactly as computed.
-                    lcRvrsdFee = wOver;
+                    // The fee is the over total less its net part.
+                    lcRvrsdFee = fcOverTotal - wOver;
                 }
                 else
                 {
@@ -2205,7 +2204,7 @@ namespace MiroZo.Server.TrialDisbursement.Engine
                                             else if (lcWork > faClmBalance[fix])
                                             {
                                                 faClmCurrntPmt[fix] = faClmBalance[fix];
-                                                lcWork = fcAmtRemng - faClmBalance[fix];
+                                                lcWork = lcWork - faClmBalance[fix];
                                             }
                                         }
 
