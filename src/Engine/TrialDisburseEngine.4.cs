@@ -687,11 +687,10 @@ namespace MiroZo.Server.TrialDisbursement.Engine
                                 faClmFixedPmt[fixw] = faClmFixedPmt[fixw] + fcRvrsdFee;
                             }
                         }
-                        else if (fgCorXPass2 && faClmFixedPmt[fixw] > 0M)
+                        else if (fgCorXPass2 && faClmFixedPmt[fixw] == 0M)
                         {
-                            // This branch runs only when the fixed payment is above 0, so the two
-                            // "== 0" tests inside it are always false. fcRvrsdFee stays at the 0
-                            // set earlier.
+                            // On the second pass a claim with no fixed payment gets its fee moved
+                            // back to the pool, as in the first branch.
                             if (faClmFixedPmt[fixw] == 0M && faClmBalance[fixw] <= (fcRsrvforFee + fcAmtRemng))
                             {
                                 if (fTruFeeCalc == "3")
