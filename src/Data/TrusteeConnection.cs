@@ -66,17 +66,17 @@ public sealed class TrusteeConnection : IDisposable
         var command = _connection.CreateCommand();
         command.CommandText = sql;
         command.CommandTimeout = _commandTimeoutSeconds;
-        DbDataReader reader;
-        // If ExecuteReader throws, the command is disposed here because no recordset exists to own
-        // it.
-        try { reader = command.ExecuteReader(); }
-        catch { command.Dispose(); throw; }
-
-        // From here the recordset owns both the command and the reader; if its first read throws,
-        // they are disposed here.
+        DbDataReader? reader = null;
         AdoRecordset rs;
-        try { rs = new AdoRecordset(command, reader, _useClientCursor); }
-        catch { reader.Dispose(); command.Dispose(); throw; }
+        // If ExecuteReader or the recordset's first read throws, the reader and command are
+        // disposed here because no recordset exists to own them.
+        try
+        {
+            reader = command.ExecuteReader();
+            // From here the recordset owns both the command and the reader.
+            rs = new AdoRecordset(command, reader, _useClientCursor);
+        }
+        catch { reader?.Dispose(); command.Dispose(); throw; }
         // Only a server-cursor recordset with rows is tracked; an empty one is not kept for
         // closing later.
         if (!_useClientCursor && !rs.Eof)

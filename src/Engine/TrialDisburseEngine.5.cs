@@ -1059,7 +1059,6 @@ public sealed partial class TrialDisburseEngine : IDisposable
                 if (!fOptions.RunSilent)
                     SetProgress("Arrears && Interest Processing case: " + caseKey, 0);
 
-                baseamt = MiscFunctions.Decimal2(DbValue.GetCurrency(rs, "BaseAmt"));
                 closeStatus = DbValue.GetString(rs, "ClosingStatus");
                 pendingStatus = DbValue.GetString(rs, "PendingStatus");
                 sHoldStatus = DbValue.GetString(rs, "HoldStatus");

@@ -46,7 +46,7 @@ public static class WorkTableCleanup
 		}
 
 		// Only a plain identifier is accepted as a schema.
-		if (!schema.All(c => char.IsAsciiLetterOrDigit(c) || c == '_'))
+		if (!WorkTableSuffix.IsPlainName(schema))
 		{
 			throw new ArgumentException("The work-table schema must be a plain identifier.", nameof(tempSchema));
 		}

@@ -17,7 +17,10 @@ public static class WorkTableSuffix
     /// identifier and its dot, such as "TWTemp."; anything else throws.
     /// </summary>
     public static string SchemaPrefix(string? schema, [CallerArgumentExpression(nameof(schema))] string? paramName = null) =>
-        string.IsNullOrEmpty(schema) || (schema.Length > 1 && schema[^1] == '.' && schema[..^1].All(c => char.IsAsciiLetterOrDigit(c) || c == '_'))
+        string.IsNullOrEmpty(schema) || (schema.Length > 1 && schema[^1] == '.' && IsPlainName(schema[..^1]))
             ? schema ?? string.Empty
             : throw new ArgumentException("The work-table schema must be a plain identifier.", paramName);
+
+    /// <summary>ASCII letters, digits and underscores only.</summary>
+    internal static bool IsPlainName(string name) => name.All(c => char.IsAsciiLetterOrDigit(c) || c == '_');
 }
