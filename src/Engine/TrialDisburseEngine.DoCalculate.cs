@@ -1573,7 +1573,7 @@ public sealed partial class TrialDisburseEngine
                             goto Label3;
                         }
 
-                        if (fcTotBaseAmt > new decimal(0.00) && (fcTotalRcpts - fcTotalRefundAmt) > fcTotBaseAmt && fUseCloseStatus == "Y" && fsClosingStatus != "Y")
+                        if (fcTotBaseAmt > 0.00m && (fcTotalRcpts - fcTotalRefundAmt) > fcTotBaseAmt && fUseCloseStatus == "Y" && fsClosingStatus != "Y")
                         {
                             fbReadNext = true;
                             AddToErrorList("T ** Base Amount has been Exceeded.  No disbursement allowed.");

@@ -64,11 +64,11 @@ public sealed partial class TrialDisburseEngine : IDisposable
         fsTranType = TranType;
 
         // Only write when there is something to disburse
-        if (currDisbAmt > new decimal(0, 0, 0, false, 1) ||
-            currIntAmt > new decimal(0, 0, 0, false, 1) ||
-            fcArrears != new decimal(0, 0, 0, false, 1) ||
+        if (currDisbAmt > 0.0m ||
+            currIntAmt > 0.0m ||
+            fcArrears != 0.0m ||
             fbArrears ||
-            fcAccruedInt > new decimal(0, 0, 0, false, 1) ||
+            fcAccruedInt > 0.0m ||
             faOrigRlsdAmt[fixw] > decimal.Zero ||
             FeeFlag == "X")
         {
@@ -91,7 +91,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
                 fcCurrIntAmt == decimal.Zero &&
                 faClmIntPdToDate[fixw] > decimal.Zero &&
                 faClmBalance[fixw] < fcMinPmtAmt &&
-                faClmBalance[fixw] > new decimal(0, 0, 0, false, 2) &&
+                faClmBalance[fixw] > 0.00m &&
                 !fbClosing &&
                 faClmDispCd[fixw] == "")
             {
@@ -127,7 +127,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
             fcRlsdFunds   = faOrigRlsdAmt[fixw];
             fcClmFixedPmt = faClmFixedPmt[fixw];
             fcAmount = currDisbAmt + currIntAmt;
-            fcFee = new decimal(0, 0, 0, false, 1);
+            fcFee = 0.0m;
             // Grosses a net payment up to its fee share. With frTruDivRate 0.9 the divisor is
             // 1/0.9 - 1 = 0.1111, so a 900.00 payment carries a fee of 100.00, and payment plus
             // fee makes up the full 1000.00 collected.
@@ -167,7 +167,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
                 if (fcAmount > decimal.Zero)
                     fcFee = fcFee - fcAmount;
                 if (fcFee < decimal.Zero)
-                    fcFee = new decimal(0, 0, 0, false, 1);
+                    fcFee = 0.0m;
             }
 
             // ---- Held payments carry their fee in the disbursement amount ----
@@ -181,7 +181,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
                     fcAmount = currDisbAmt + currIntAmt + fcFee - faOrigRlsdAmt[fixw];
                     fcFee = fcFee - fcAmount;
                     if (fcFee < decimal.Zero)
-                        fcFee = new decimal(0, 0, 0, false, 1);
+                        fcFee = 0.0m;
                     fcRsrvforFeeWk = fcRsrvforFeeWk + fcAmount;
                 }
 
@@ -192,9 +192,9 @@ public sealed partial class TrialDisburseEngine : IDisposable
                 if (fcRsrvforFee < decimal.Zero)
                 {
                     fcFee = fcFee + fcRsrvforFee;
-                    fcRsrvforFee = new decimal(0, 0, 0, false, 1);
+                    fcRsrvforFee = 0.0m;
                 }
-                fcFee = new decimal(0, 0, 0, false, 1);
+                fcFee = 0.0m;
             }
 
             // When case funds are at zero, an unheld payment is limited to the released funds by
@@ -205,7 +205,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
                 fcAmount = currDisbAmt + currIntAmt + fcFee - fcRlsdFunds;
                 fcFee = fcFee - fcAmount;
                 if (fcFee < decimal.Zero)
-                    fcFee = new decimal(0, 0, 0, false, 1);
+                    fcFee = 0.0m;
             }
 
             fcTotFeePd = fcTotFeePd + fcFee;
@@ -220,11 +220,11 @@ public sealed partial class TrialDisburseEngine : IDisposable
                 fcTotObjHeldOut = fcTotObjHeldOut + currDisbAmt + currIntAmt;
 
             if (fcArrears < decimal.Zero && fgSUseNegativeArrears != "Y")
-                fcArrears = new decimal(0, 0, 0, false, 1);
+                fcArrears = 0.0m;
 
             // Released funds for this claim are used up once. Clearing the slot keeps a later call
             // for the same claim from counting them again.
-            faOrigRlsdAmt[fixw] = new decimal(0, 0, 0, false, 1);
+            faOrigRlsdAmt[fixw] = 0.0m;
             if (fsCaseHoldStatus == "H" || fsCaseHoldStatus == "Y")
                 fcRlsdFunds = currDisbAmt;
 
@@ -313,8 +313,8 @@ public sealed partial class TrialDisburseEngine : IDisposable
                 }
                 else
                 {
-                    sql.Add("CONVERT(money, '" + Pas.CurrToStr(new decimal(0, 0, 0, false, 1)) + "'),");
-                    sql.Add("CONVERT(money, '" + Pas.CurrToStr(new decimal(0, 0, 0, false, 1)) + "'),");
+                    sql.Add("CONVERT(money, '" + Pas.CurrToStr(0.0m) + "'),");
+                    sql.Add("CONVERT(money, '" + Pas.CurrToStr(0.0m) + "'),");
                 }
 
                 if (fcBaseToDisburse == decimal.Zero)
@@ -339,7 +339,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
                     fcTotRlsdAmt = fcTotRlsdAmt - (currDisbAmt + currIntAmt);
 
                 if (fcTotRlsdAmt < decimal.Zero)
-                    fcTotRlsdAmt = new decimal(0, 0, 0, false, 1);
+                    fcTotRlsdAmt = 0.0m;
 
                 faClmCurrIntPaid[fixw] = currIntAmt;
             }
@@ -369,17 +369,17 @@ public sealed partial class TrialDisburseEngine : IDisposable
                 // every other case they are reset to zero.
                 if (fcArrears < decimal.Zero && fgSUseNegativeArrears == "Y" && faClmOrgFixedPmt[fixw] == decimal.Zero)
                 {
-                    fcArrears = new decimal(0, 0, 0, false, 1);
+                    fcArrears = 0.0m;
                 }
                 else if (fcArrears < decimal.Zero)
                 {
                     if (fgSUseNegativeArrears != "Y" || faClmOrgFixedPmt[fixw] == decimal.Zero)
                     {
-                        fcArrears = new decimal(0, 0, 0, false, 1);
+                        fcArrears = 0.0m;
                     }
                     else if (fbPaySecuredFirstArrearsClear && faClmOrgFixedPmt[fixw] > decimal.Zero)
                     {
-                        fcArrears = new decimal(0, 0, 0, false, 1);
+                        fcArrears = 0.0m;
                     }
                 }
 
@@ -417,7 +417,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
                 {
                     fcAmount = fcCurrDisbAmt - faClmOrgBalance[fixw];
                     if (fcAmount < decimal.Zero)
-                        fcAmount = new decimal(0, 0, 0, false, 1);
+                        fcAmount = 0.0m;
 
                     fcFee = MiscFunctions.Decimal2(Pas.ToCurrency((double)fcAmount * divisor));
 
@@ -429,7 +429,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
                     fcCurrDisbAmt = fcCurrDisbAmt - fcAmount;
                     fcCurrTotPd = fcCurrTotPd - fcAmount;
                     if (fcCurrTotPd < decimal.Zero)
-                        fcCurrTotPd = new decimal(0, 0, 0, false, 1);
+                        fcCurrTotPd = 0.0m;
                 }
 
                 // Arrears on a fixed-payment claim are capped at the claim's original balance.
@@ -508,7 +508,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
             if (fgSFeeonRefunds == "N")
                 feeBasis = fcCurrTotPd - fcTotalCurrentRefunds;
             if (feeBasis < decimal.Zero)
-                feeBasis = new decimal(0, 0, 0, false, 1);
+                feeBasis = 0.0m;
 
             // Fee calc
             if (fTruFeeCalc == "3")
@@ -524,43 +524,43 @@ public sealed partial class TrialDisburseEngine : IDisposable
             fcCurrentFee = MiscFunctions.Decimal2(fcCurrentFee);
 
             if (fcRsrvforFee < decimal.Zero)
-                fcRsrvforFee = new decimal(0, 0, 0, false, 1);
+                fcRsrvforFee = 0.0m;
 
-            // feelocal is what is left of the opening funds after principal, fees, remainders,
+            // fundsLeft is what is left of the opening funds after principal, fees, remainders,
             // held objections and receipts-after are all counted. A positive value is unspent
             // money and a negative value means more was paid out than there was.
-            decimal feelocal = fcBeginFunds -
+            decimal fundsLeft = fcBeginFunds -
                 (fcCurrTotPd + fcTotFeePd + fcAmtRemng + fcTotObjHeldOut + fgcTotalRcptsAfter);
 
             // A leftover between 0.00 and 0.10 is a rounding residue. It goes to the trustee fee
             // instead of staying with the case.
-            if (feelocal > new decimal(0, 0, 0, false, 1) && feelocal < new decimal(10, 0, 0, false, 2))
+            if (fundsLeft > 0.0m && fundsLeft < 0.10m)
             {
                 fcCurrentFee = fcCurrentFee + fcAmtRemng;
                 if (fcCurrentFee < fcRsrvforFee)
                     fcRsrvforFee = fcRsrvforFee + fcAmtRemng;
-                fcAmtRemng = new decimal(0, 0, 0, false, 1);
+                fcAmtRemng = 0.0m;
             }
 
-            if (feelocal < new decimal(0, 0, 0, false, 1))
-                fcAmtRemng = fcAmtRemng + feelocal;
+            if (fundsLeft < 0.0m)
+                fcAmtRemng = fcAmtRemng + fundsLeft;
 
             // fcAmtRemng between -0.10 and 0 is a small rounding overdraw. The fee is rebuilt from
             // the fee actually paid less that shortfall.
-            if (fcAmtRemng < new decimal(0, 0, 0, false, 1) &&
-                fcAmtRemng > new decimal(10, 0, 0, true, 2))
+            if (fcAmtRemng < 0.0m &&
+                fcAmtRemng > -0.10m)
             {
                 fcCurrentFee = fcTotFeePd;
                 fcCurrentFee = fcCurrentFee + fcAmtRemng;
                 if (fcCurrentFee < fcRsrvforFee)
                     fcRsrvforFee = fcRsrvforFee + fcAmtRemng;
-                fcAmtRemng = new decimal(0, 0, 0, false, 1);
+                fcAmtRemng = 0.0m;
             }
 
-            if (fcRsrvforFee <= decimal.Zero && fcAmtRemng <= new decimal(0, 0, 0, false, 1))
-                fcCurrentFee = new decimal(0, 0, 0, false, 1);
+            if (fcRsrvforFee <= decimal.Zero && fcAmtRemng <= 0.0m)
+                fcCurrentFee = 0.0m;
 
-            if (fcCurrentFee > fcRsrvforFee || feelocal < new decimal(0, 0, 0, false, 1))
+            if (fcCurrentFee > fcRsrvforFee || fundsLeft < 0.0m)
             {
                 if (fcRsrvforFee > decimal.Zero)
                 {
@@ -628,7 +628,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
             // If the fee falls short of the reserve by less than 0.05, it is raised to the full
             // reserve so the reserve is used up exactly.
             if (fcCurrentFee < fcRsrvforFee &&
-                fcRsrvforFee - fcCurrentFee < new decimal(5, 0, 0, false, 2))
+                fcRsrvforFee - fcCurrentFee < 0.05m)
             {
                 fcCurrentFee = fcRsrvforFee;
             }
@@ -639,48 +639,48 @@ public sealed partial class TrialDisburseEngine : IDisposable
 
                 fSelectConnection.Execute("set rowcount 1");
 
-                SqlList sqlLocal2 = new SqlList();
+                SqlList feeSql = new SqlList();
 
                 AdoRecordset q;
                 if (fOptions.MthEnd)
                 {
-                    sqlLocal2.Add("select DCaseNum,Dclmnum,DFeeAmount from CurrDisburse  ");
+                    feeSql.Add("select DCaseNum,Dclmnum,DFeeAmount from CurrDisburse  ");
                 }
                 else
                 {
-                    sqlLocal2.Add("select DCaseNum,Dclmnum,DFeeAmount from " + fTempSchema + "[CurrDisburseWk" + QuoteSqlName(fOptions.UserID) + "]");
+                    feeSql.Add("select DCaseNum,Dclmnum,DFeeAmount from " + fTempSchema + "[CurrDisburseWk" + QuoteSqlName(fOptions.UserID) + "]");
                 }
 
-                sqlLocal2.Add("claims where dcasenum = '" + QuoteSqlText(fsCaseWork) + "'");
-                sqlLocal2.Add("AND DfeeAmount > 0.00");
-                sqlLocal2.Add("order by (DDisbPrinAmt + DDisbIntAmt)desc");
-                q = fSelectConnection.Execute(sqlLocal2.Text);
+                feeSql.Add("claims where dcasenum = '" + QuoteSqlText(fsCaseWork) + "'");
+                feeSql.Add("AND DfeeAmount > 0.00");
+                feeSql.Add("order by (DDisbPrinAmt + DDisbIntAmt)desc");
+                q = fSelectConnection.Execute(feeSql.Text);
 
                 string clmNum = DbValue.GetString(q, "Dclmnum", true, false);
-                decimal feeLocal = DbValue.GetCurrency(q, "DFeeAmount", false);
+                decimal storedFee = DbValue.GetCurrency(q, "DFeeAmount", false);
                 // Takes the over-collected fee off the largest claim's stored fee and floors the
                 // result at zero, so a row never gets a negative fee.
-                feeNeg = feeLocal - feeNeg;
+                feeNeg = storedFee - feeNeg;
                 if (feeNeg < decimal.Zero)
-                    feeNeg = new decimal(0, 0, 0, false, 1);
+                    feeNeg = 0.0m;
 
                 q.Close();
-                sqlLocal2.Clear();
+                feeSql.Clear();
 
                 if (fOptions.MthEnd)
                 {
-                    sqlLocal2.Add("UPDATE CurrDisburse  ");
+                    feeSql.Add("UPDATE CurrDisburse  ");
                 }
                 else
                 {
-                    sqlLocal2.Add("UPDATE " + fTempSchema + "[CurrDisburseWk" + QuoteSqlName(fOptions.UserID) + "]");
+                    feeSql.Add("UPDATE " + fTempSchema + "[CurrDisburseWk" + QuoteSqlName(fOptions.UserID) + "]");
                 }
 
-                sqlLocal2.Add("SET DFeeAmount = convert(money,'" + Pas.CurrToStr(feeNeg) + "') where dcasenum = '" + QuoteSqlText(fsCaseWork) + "'");
-                sqlLocal2.Add("AND Dclmnum = '" + QuoteSqlText(clmNum) + "'");
-                sqlLocal2.Add("AND DFeeAmount = convert(money,'" + Pas.CurrToStr(feeLocal) + "')");
-                fSelectConnection.Execute(sqlLocal2.Text);
-                sqlLocal2.Clear();
+                feeSql.Add("SET DFeeAmount = convert(money,'" + Pas.CurrToStr(feeNeg) + "') where dcasenum = '" + QuoteSqlText(fsCaseWork) + "'");
+                feeSql.Add("AND Dclmnum = '" + QuoteSqlText(clmNum) + "'");
+                feeSql.Add("AND DFeeAmount = convert(money,'" + Pas.CurrToStr(storedFee) + "')");
+                fSelectConnection.Execute(feeSql.Text);
+                feeSql.Clear();
 
                 fSelectConnection.Execute("set rowcount 0");
             }
@@ -688,24 +688,24 @@ public sealed partial class TrialDisburseEngine : IDisposable
             // The balance is worked out again because the fee adjustments above changed
             // fcTotFeePd. A remaining overdraw is taken from the trustee fee, not left in
             // fcAmtRemng.
-            feelocal = fcBeginFunds - (fcCurrTotPd + fcTotFeePd + fcAmtRemng + fcTotObjHeldOut + fgcTotalRcptsAfter);
-            fcAmtRemng = fcAmtRemng + feelocal;
+            fundsLeft = fcBeginFunds - (fcCurrTotPd + fcTotFeePd + fcAmtRemng + fcTotObjHeldOut + fgcTotalRcptsAfter);
+            fcAmtRemng = fcAmtRemng + fundsLeft;
 
-            if (feelocal < decimal.Zero)
+            if (fundsLeft < decimal.Zero)
             {
-                fcCurrentFee = fcCurrentFee + feelocal;
-                fcAmtRemng = fcAmtRemng - feelocal;
+                fcCurrentFee = fcCurrentFee + fundsLeft;
+                fcAmtRemng = fcAmtRemng - fundsLeft;
             }
 
             // A remainder of up to 0.05 is added to the fee so the case ends the run with nothing
             // left over.
-            if (fcAmtRemng > new decimal(0, 0, 0, false, 1) && fcAmtRemng <= new decimal(5, 0, 0, false, 2))
+            if (fcAmtRemng > 0.0m && fcAmtRemng <= 0.05m)
             {
                 fcCurrentFee = fcTotFeePd + fcAmtRemng;
-                fcAmtRemng = new decimal(0, 0, 0, false, 1);
+                fcAmtRemng = 0.0m;
             }
 
-            fcCurrIntAmt = new decimal(0, 0, 0, false, 1);
+            fcCurrIntAmt = 0.0m;
 
             // The trustee fee is written against the last claim slot, using the pseudo-claim
             // number TRS0.
@@ -720,16 +720,16 @@ public sealed partial class TrialDisburseEngine : IDisposable
             // apply.
             if (fcCurrentFee > decimal.Zero)
                 WriteDisb(faCredNum[fixw], fsCaseWork, "TRS0", fcCurrentFee, fcCurrIntAmt,
-                    " ", fcCurrIntAmt, new decimal(0, 0, 0, false, 1), "Y", fgSRcptsAfter, fgcTotalFeeAfter);
+                    " ", fcCurrIntAmt, 0.0m, "Y", fgSRcptsAfter, fgcTotalFeeAfter);
             else
                 WriteDisb(faCredNum[fixw], fsCaseWork, "TRS0", fcCurrentFee, fcCurrIntAmt,
-                    " ", fcCurrIntAmt, new decimal(0, 0, 0, false, 1), "N", fgSRcptsAfter, fgcTotalFeeAfter);
+                    " ", fcCurrIntAmt, 0.0m, "N", fgSRcptsAfter, fgcTotalFeeAfter);
         }
 
-        fcCurrIntAmt = new decimal(0, 0, 0, false, 1);
-        fcCurrTotPd = new decimal(0, 0, 0, false, 1);
+        fcCurrIntAmt = 0.0m;
+        fcCurrTotPd = 0.0m;
         fbCaseFirstPassMade = false;
         fbPayClm = false;
-        fcAccumFee = new decimal(0, 0, 0, false, 1);
+        fcAccumFee = 0.0m;
     }
 }
