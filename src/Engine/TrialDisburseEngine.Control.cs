@@ -535,8 +535,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
 
         using var cmd = connection.CreateCommand();
         cmd.CommandText = sql;
-        // 300 seconds is the command timeout set for this lookup.
-        cmd.CommandTimeout = 300;
+        cmd.CommandTimeout = TrusteeConnection.DefaultCommandTimeoutSeconds;
 
         var asOfParameter = cmd.CreateParameter();
         asOfParameter.ParameterName = "@asOfDate";

@@ -144,10 +144,10 @@ public sealed partial class TrialDisburseEngine : IDisposable
                         DbConnection subSelectConnection)
     {
         // The select connection is opened with the second argument true and the other two with
-        // false; all three use the same 300 value.
-        fSelectConnection = TrusteeConnection.Open(selectConnection, true, 300);
-        fExecConnection = TrusteeConnection.Open(execConnection, false, 300);
-        fSubSelectConnection = TrusteeConnection.Open(subSelectConnection, false, 300);
+        // false; all three use the default command timeout.
+        fSelectConnection = TrusteeConnection.Open(selectConnection, true, TrusteeConnection.DefaultCommandTimeoutSeconds);
+        fExecConnection = TrusteeConnection.Open(execConnection, false, TrusteeConnection.DefaultCommandTimeoutSeconds);
+        fSubSelectConnection = TrusteeConnection.Open(subSelectConnection, false, TrusteeConnection.DefaultCommandTimeoutSeconds);
         // Close codes are loaded on the select connection right after it opens, so it must be open
         // before the list is built.
         fClosedCodeList = new CloseCodeList(fSelectConnection);
@@ -224,68 +224,68 @@ public sealed partial class TrialDisburseEngine : IDisposable
         // Only the row with key '01' is read; if several rows matched, the values come from the
         // first row the recordset returns.
         AdoRecordset ctl = fSelectConnection!.Execute("SELECT * FROM ControlRecord WHERE ControlKey = '01'");
-        fCaseDashPos = DbValue.GetString(ctl, "CaseDashPos", true)!;
+        fCaseDashPos = DbValue.GetString(ctl, "CaseDashPos", true);
         fTrusteeRate = DbValue.GetReal(ctl, "TrusteeRate", false);
-        fTruFeeCalc = DbValue.GetString(ctl, "TrusteeCalcMthd", true)!;
-        fBackoutTypes = DbValue.GetString(ctl, "BackOutCodes", true)!;
+        fTruFeeCalc = DbValue.GetString(ctl, "TrusteeCalcMthd", true);
+        fBackoutTypes = DbValue.GetString(ctl, "BackOutCodes", true);
         fBackOutNumDays = DbValue.GetInteger(ctl, "NumDaysBackOutCash", false);
         fBackOutAfterDay = DbValue.GetInteger(ctl, "BackOutAfterDay", false);
-        fArrearsDefault = DbValue.GetString(ctl, "ArrearsDefault", true)!;
-        fInterestDefault = DbValue.GetString(ctl, "InterestDefault", true)!;
-        fInterestUseStartDay = DbValue.GetString(ctl, "InterestUseStartDay", true)!;
+        fArrearsDefault = DbValue.GetString(ctl, "ArrearsDefault", true);
+        fInterestDefault = DbValue.GetString(ctl, "InterestDefault", true);
+        fInterestUseStartDay = DbValue.GetString(ctl, "InterestUseStartDay", true);
         // Blank flags get explicit defaults so later tests can compare against "Y" or "N" without
         // checking for the empty string; flags without such a line keep whatever GetString
         // returns.
         if (fInterestUseStartDay == "") fInterestUseStartDay = "N";
-        fUseCloseStatus = DbValue.GetString(ctl, "UseCloseStatus", true)!;
-        fUseOkay2Pay = DbValue.GetString(ctl, "UseOkay2Pay", true)!;
-        fPayNegativeBal = DbValue.GetString(ctl, "PayNegativeBalanceCases", true)!;
-        fPreConfPayALT = DbValue.GetString(ctl, "PreConfPayAdmLgl", true)!;
-        fChapter = DbValue.GetString(ctl, "Chapter", true)!;
-        fPerMoPMtonClosed = DbValue.GetString(ctl, "PerMoPMtonClosed", true)!;
+        fUseCloseStatus = DbValue.GetString(ctl, "UseCloseStatus", true);
+        fUseOkay2Pay = DbValue.GetString(ctl, "UseOkay2Pay", true);
+        fPayNegativeBal = DbValue.GetString(ctl, "PayNegativeBalanceCases", true);
+        fPreConfPayALT = DbValue.GetString(ctl, "PreConfPayAdmLgl", true);
+        fChapter = DbValue.GetString(ctl, "Chapter", true);
+        fPerMoPMtonClosed = DbValue.GetString(ctl, "PerMoPMtonClosed", true);
         // Unlike most flags, this one defaults to "Y" when blank.
         if (fPerMoPMtonClosed == "") fPerMoPMtonClosed = "Y";
-        fUseNegativeArrears = DbValue.GetString(ctl, "UseNegativeArrears", true)!;
+        fUseNegativeArrears = DbValue.GetString(ctl, "UseNegativeArrears", true);
         if (fUseNegativeArrears == "") fUseNegativeArrears = "N";
-        fAddCurrentInttoBal = DbValue.GetString(ctl, "AddCurrentInttoBal", true)!;
+        fAddCurrentInttoBal = DbValue.GetString(ctl, "AddCurrentInttoBal", true);
         if (fAddCurrentInttoBal == "") fAddCurrentInttoBal = "N";
-        fAddCurrentConttoBal = DbValue.GetString(ctl, "AddCurrentConttoBal", true)!;
+        fAddCurrentConttoBal = DbValue.GetString(ctl, "AddCurrentConttoBal", true);
         if (fAddCurrentConttoBal == "") fAddCurrentConttoBal = "N";
-        fRecalcArrearsandInterest = DbValue.GetString(ctl, "RecalcArrearsandInterest", true)!;
+        fRecalcArrearsandInterest = DbValue.GetString(ctl, "RecalcArrearsandInterest", true);
         if (fRecalcArrearsandInterest == "") fRecalcArrearsandInterest = "N";
         fUsingSQL2005 = DbValue.GetInteger(ctl, "UsingSQL2005", false);
-        fClrObjAmtonNoPay = DbValue.GetString(ctl, "ClrObjAmtonNoPay", true)!;
-        fRlsObjatClose = DbValue.GetString(ctl, "RlsObjatClose", true)!;
+        fClrObjAmtonNoPay = DbValue.GetString(ctl, "ClrObjAmtonNoPay", true);
+        fRlsObjatClose = DbValue.GetString(ctl, "RlsObjatClose", true);
         ctl.Close();
 
         AdoRecordset disburse = fSelectConnection.Execute("SELECT * FROM DisburseControl");
-        fPayFixedPmtFirst = DbValue.GetString(disburse, "PayFixedPmtFirst", true)!;
+        fPayFixedPmtFirst = DbValue.GetString(disburse, "PayFixedPmtFirst", true);
         if (fPayFixedPmtFirst == "") fPayFixedPmtFirst = "N";
-        fHoldForwardPayment = DbValue.GetString(disburse, "HoldForwardPayment", true)!;
+        fHoldForwardPayment = DbValue.GetString(disburse, "HoldForwardPayment", true);
         if (fHoldForwardPayment == "") fHoldForwardPayment = "N";
         fInterestStartAdjustment = DbValue.GetInteger(disburse, "InterestStartAdjustment", false);
-        fPayInterestonPreconf = DbValue.GetString(disburse, "PayInterestonPreconf", true)!;
+        fPayInterestonPreconf = DbValue.GetString(disburse, "PayInterestonPreconf", true);
         if (fPayInterestonPreconf == "") fPayInterestonPreconf = "N";
-        fAdjForMintoUnsec = DbValue.GetString(disburse, "AdjForMintoUnsec", true)!;
+        fAdjForMintoUnsec = DbValue.GetString(disburse, "AdjForMintoUnsec", true);
         if (fAdjForMintoUnsec == "") fAdjForMintoUnsec = "N";
-        fPostConfAdeqProtSeq = DbValue.GetString(disburse, "PostConfAdeqProtSeq", true)!;
+        fPostConfAdeqProtSeq = DbValue.GetString(disburse, "PostConfAdeqProtSeq", true);
         // The adequate-protection sequence defaults to the code "03" rather than a yes/no flag.
         if (fPostConfAdeqProtSeq == "") fPostConfAdeqProtSeq = "03";
         // These reads pass a fourth argument true, which the reads above do not; the blank-value
         // defaults that follow are applied the same way in both cases.
-        fAdeqProtCUseRegFixedPmt = DbValue.GetString(disburse, "AdeqProtCUseRegFixedPmt", true, true)!;
+        fAdeqProtCUseRegFixedPmt = DbValue.GetString(disburse, "AdeqProtCUseRegFixedPmt", true, true);
         if (fAdeqProtCUseRegFixedPmt == "") fAdeqProtCUseRegFixedPmt = "N";
-        fPayArrearsperClaimSchedule = DbValue.GetString(disburse, "PayArrearsperClaimSchedule", true, true)!;
+        fPayArrearsperClaimSchedule = DbValue.GetString(disburse, "PayArrearsperClaimSchedule", true, true);
         if (fPayArrearsperClaimSchedule == "") fPayArrearsperClaimSchedule = "N";
-        fBackoutCrRefunds = DbValue.GetString(disburse, "BackoutCrRefunds", true, true)!;
+        fBackoutCrRefunds = DbValue.GetString(disburse, "BackoutCrRefunds", true, true);
         if (fBackoutCrRefunds == "") fBackoutCrRefunds = "N";
-        fIncludePInSecuredTotal = DbValue.GetString(disburse, "IncludePInSecuredTotal", true)!;
-        fIncludeLInSecuredTotal = DbValue.GetString(disburse, "IncludeLInSecuredTotal", true, true)!;
+        fIncludePInSecuredTotal = DbValue.GetString(disburse, "IncludePInSecuredTotal", true);
+        fIncludeLInSecuredTotal = DbValue.GetString(disburse, "IncludeLInSecuredTotal", true, true);
         // Another flag that defaults to "Y" when blank, while the sibling P and C flags get no
         // default at all.
         if (fIncludeLInSecuredTotal == "") fIncludeLInSecuredTotal = "Y";
-        fIncludeCInSecuredTotal = DbValue.GetString(disburse, "IncludeCInSecuredTotal", true, true)!;
-        fPaySecuredAfterBase = DbValue.GetString(disburse, "PaySecuredAfterBase", true, true)!;
+        fIncludeCInSecuredTotal = DbValue.GetString(disburse, "IncludeCInSecuredTotal", true, true);
+        fPaySecuredAfterBase = DbValue.GetString(disburse, "PaySecuredAfterBase", true, true);
         if (fPaySecuredAfterBase == "") fPaySecuredAfterBase = "N";
         // These two flags are set only on an explicit "Y"; any other value leaves the earlier
         // field value unchanged, so a second call to LoadConfiguration never clears them.
@@ -293,7 +293,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
             fLimitHeldRlsdtoArrears = true;
         if (DbValue.GetString(disburse, "ArrearsRecalconGradClms", true, true) == "Y")
             fArrearsRecalconGradClms = "Y";
-        fPayCMortgagePastTerm = DbValue.GetString(disburse, "PayCMortgagePastTerm", true, true)!;
+        fPayCMortgagePastTerm = DbValue.GetString(disburse, "PayCMortgagePastTerm", true, true);
         if (fPayCMortgagePastTerm == "") fPayCMortgagePastTerm = "N";
         disburse.Close();
 
@@ -302,7 +302,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
         AdoRecordset check = fChapter == "12"
             ? fSelectConnection.Execute("SELECT * FROM CheckHeader Where CheckTypeCode = '12C'")
             : fSelectConnection.Execute("SELECT * FROM CheckHeader Where CheckTypeCode = '13C'");
-        fPrtNumMonthsonC = DbValue.GetString(check, "PrintNumMonthsonC", true)!;
+        fPrtNumMonthsonC = DbValue.GetString(check, "PrintNumMonthsonC", true);
         check.Close();
 
         // The temp schema prefix includes its trailing dot so table names can be appended to it
