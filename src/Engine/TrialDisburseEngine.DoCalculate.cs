@@ -34,9 +34,9 @@ public sealed partial class TrialDisburseEngine
         bool fbAdeqProtExists = false;
         bool fbTaxRerunEmpty = false;
 
-        SqlList fb01;
-        AdoRecordset fc01;
-        SqlList fb02 = new SqlList();
+        SqlList sql;
+        AdoRecordset claimRows;
+        SqlList lookupSql = new SqlList();
         AdoRecordset adoRecordset;
 
         // The do/while loop runs at most twice. The first pass proposes payments for every case.
@@ -94,43 +94,43 @@ public sealed partial class TrialDisburseEngine
 
             frTruWkRate = frTruRate;
             SetProgress("Selecting Data", 0);
-            fb01 = new SqlList();
-            fb01.Clear();
-            fb01.Add("SELECT CaseNumber,DebtorName, ");
-            fb01.Add(fTempSchema + "[TrialCase" + fUserID + "].Status, ConfirmCode,Category,");
-            fb01.Add("PmtFreq, PmtAmtTotal,PayPct, Term, ConfirmDate,");
-            fb01.Add("BarDate, GovtBarDate,ClmsOrderApprvdDate,");
-            fb01.Add("ClosingStatus,ClosedDate, BaseAmt,");
-            fb01.Add("FundsAvail, PendingStatus,FundsavailUnsecured,");
-            fb01.Add("HoldStatus, TotalRcpts,TotalDuetoDate,BaseAmt,AddtlAmtToPay,");
-            fb01.Add("TotalDisbursed, TotalDebt,TotalIntPd,");
-            fb01.Add("TotalPdDirect,AddtlAmtToPay,TotalNoFeeAmt,TotalCurrentInt,");
-            fb01.Add("TotalBalDue,TotalBalDueTRS, CurrRcpts,TotalUnsecuredBal,");
-            fb01.Add("AddtlAmtToPay,TotalObjectn,TotalRefundAmt,RetainCaseMinAmt,");
-            fb01.Add("ClaimNumber,SplitCode,SplitCdSv, ClassCd,ClmType,");
-            fb01.Add("ClassModfy, PmtSeq," + fTempSchema + "[TrialClaim" + fUserID + "].StartPmtDate,");
-            fb01.Add("AmtOnSchedule,AmtToPay, Creditor,");
+            sql = new SqlList();
+            sql.Clear();
+            sql.Add("SELECT CaseNumber,DebtorName, ");
+            sql.Add(fTempSchema + "[TrialCase" + fUserID + "].Status, ConfirmCode,Category,");
+            sql.Add("PmtFreq, PmtAmtTotal,PayPct, Term, ConfirmDate,");
+            sql.Add("BarDate, GovtBarDate,ClmsOrderApprvdDate,");
+            sql.Add("ClosingStatus,ClosedDate, BaseAmt,");
+            sql.Add("FundsAvail, PendingStatus,FundsavailUnsecured,");
+            sql.Add("HoldStatus, TotalRcpts,TotalDuetoDate,BaseAmt,AddtlAmtToPay,");
+            sql.Add("TotalDisbursed, TotalDebt,TotalIntPd,");
+            sql.Add("TotalPdDirect,AddtlAmtToPay,TotalNoFeeAmt,TotalCurrentInt,");
+            sql.Add("TotalBalDue,TotalBalDueTRS, CurrRcpts,TotalUnsecuredBal,");
+            sql.Add("AddtlAmtToPay,TotalObjectn,TotalRefundAmt,RetainCaseMinAmt,");
+            sql.Add("ClaimNumber,SplitCode,SplitCdSv, ClassCd,ClmType,");
+            sql.Add("ClassModfy, PmtSeq," + fTempSchema + "[TrialClaim" + fUserID + "].StartPmtDate,");
+            sql.Add("AmtOnSchedule,AmtToPay, Creditor,");
 
             // On a tax run or tax rerun, every claim that is not class 'U' is reported with
             // HoldCode 'Z'. 'Z' is in the allowed hold list of the WHERE clause below, so those
             // claims still come back. Later steps treat 'Z' as a hold that keeps its arrears.
             if (fgbTaxRefundUnsecuredRerun || fOptions.TaxRun)
             {
-                fb01.Add("holdcode = case when rtrim(classcd) != 'U' then 'Z' else holdcode end,");
+                sql.Add("holdcode = case when rtrim(classcd) != 'U' then 'Z' else holdcode end,");
             }
             else
             {
-                fb01.Add("HoldCode,");
+                sql.Add("HoldCode,");
             }
 
-            fb01.Add("DispCode,NoFee, FixedPmtAmt,InitialPmtAmt,");
-            fb01.Add("DisbPct, IntRate,DateFiled,");
-            fb01.Add("AccruedIntAmt, PrinPdtoDate,");
-            fb01.Add("ObjAmount,ArrearsAmt,DirectAmt,mintopayunsec,TotalUnsecPaid,");
-            fb01.Add("LimitAmt, HoldAmt,DisbPct,");
-            fb01.Add("AdeqProtCode, AdeqProtPmtAmt,AdeqProtPmtSeq,TotalClaimBalance,");
-            fb01.Add("IntPdtoDate,FiledDate, Okay2Pay, fundsheldback, TotalPriorAccruedInt");
-            fb01.Add("FROM " + fTempSchema + "[TrialCase" + fUserID + "] INNER JOIN " + fTempSchema + "[TrialClaim" + fUserID + "] ON CaseNumber = CaseId ");
+            sql.Add("DispCode,NoFee, FixedPmtAmt,InitialPmtAmt,");
+            sql.Add("DisbPct, IntRate,DateFiled,");
+            sql.Add("AccruedIntAmt, PrinPdtoDate,");
+            sql.Add("ObjAmount,ArrearsAmt,DirectAmt,mintopayunsec,TotalUnsecPaid,");
+            sql.Add("LimitAmt, HoldAmt,DisbPct,");
+            sql.Add("AdeqProtCode, AdeqProtPmtAmt,AdeqProtPmtSeq,TotalClaimBalance,");
+            sql.Add("IntPdtoDate,FiledDate, Okay2Pay, fundsheldback, TotalPriorAccruedInt");
+            sql.Add("FROM " + fTempSchema + "[TrialCase" + fUserID + "] INNER JOIN " + fTempSchema + "[TrialClaim" + fUserID + "] ON CaseNumber = CaseId ");
             // The WHERE clause is built from the run options. Each option adds an OR'd group of
             // case states, and fbWorkFlg records whether a group has already been written, so the
             // next group is prefixed with OR. A month-end run with no option set leaves "( ) AND",
@@ -277,27 +277,27 @@ public sealed partial class TrialDisburseEngine
             // is what triggers PayClaims and the end-of-case fee work. Within a group, the largest
             // remaining balance comes first.
             sql1 += " ORDER BY CaseId, PmtSeq, ClassCd, ClaimNumber, (AmttoPAy - Prinpdtodate - DirectAmt) desc";
-            fb01.Add(sql1);
+            sql.Add(sql1);
 
-            fc01 = fSelectConnection.Execute(fb01.Text);
+            claimRows = fSelectConnection.Execute(sql.Text);
 
             // A tax rerun with nothing to pay is not an error. The flag skips the closing fee
             // write-out, but FlagLessMin still runs.
-            if (fgbTaxRefundUnsecuredRerun && fc01.Eof)
+            if (fgbTaxRefundUnsecuredRerun && claimRows.Eof)
             {
-                fc01.Close();
+                claimRows.Close();
                 fbTaxRerunEmpty = true;
                 break;
             }
 
-            if (fc01.Eof)
+            if (claimRows.Eof)
             {
-                fc01.Close();
+                claimRows.Close();
                 ShowMessage("No disburseable records found.  Check the request parameters.  ");
                 return;
             }
 
-            fc01.MoveFirst();
+            claimRows.MoveFirst();
             SetProgress("Calculate Disbursement", 0);
             fbCaseFirstPassMade = false;
             fcTotalDisbursed = 0.0m;
@@ -308,14 +308,14 @@ public sealed partial class TrialDisburseEngine
             }
 
             // This can never be true: an empty result has already returned above.
-            if (!fOptions.MthEnd && fc01.Eof)
+            if (!fOptions.MthEnd && claimRows.Eof)
             {
                 ShowMessage("Case did not meet select criteria. It was closed, not of type selected or had no claims to pay. ");
             }
 
             fgbFixedPmtsExist = false;
             fgbErr1 = false;
-            while (!fc01.Eof)
+            while (!claimRows.Eof)
             {
                 // The error list holds the warnings of the previous case. They are saved only on
                 // the first pass, so the second pass does not log them twice. The text is cut to
@@ -324,11 +324,11 @@ public sealed partial class TrialDisburseEngine
                 {
                     if (!fgbTaxRefundUnsecuredRerun && ErrorListText() != "" && !fgbCalcPass1Done)
                     {
-                        fb01.Clear();
-                        fb01.Add("INSERT into " + fTempSchema + "[disburseErrorList" + fUserID + "]");
-                        fb01.Add("(Casenumber,Errors) VALUES");
-                        fb01.Add("('" + SqlText(fCaseNo) + "','" + SqlText(Pas.Copy(ErrorListText(), 1, 240)) + "')");
-                        fSelectConnection.Execute(fb01.Text);
+                        sql.Clear();
+                        sql.Add("INSERT into " + fTempSchema + "[disburseErrorList" + fUserID + "]");
+                        sql.Add("(Casenumber,Errors) VALUES");
+                        sql.Add("('" + SqlText(fCaseNo) + "','" + SqlText(Pas.Copy(ErrorListText(), 1, 240)) + "')");
+                        fSelectConnection.Execute(sql.Text);
                         fgbErr1 = false;
                     }
 
@@ -336,9 +336,9 @@ public sealed partial class TrialDisburseEngine
                 }
 
                 // fCaseNo is read for every row, but the per-case setup below runs only on the
-                // first row of a case. Everything after Label3 clears fbCaseFirstPassMade when the
+                // first row of a case. Everything after NextRow clears fbCaseFirstPassMade when the
                 // case changes.
-                fCaseNo = DbValue.GetString(fc01, "CaseNumber", true, false);
+                fCaseNo = DbValue.GetString(claimRows, "CaseNumber", true, false);
                 // The per-case setup below runs once for each case. It resets the totals, reads
                 // the case-level columns from the current row, applies the hold and closing rules,
                 // and reserves the fee.
@@ -407,16 +407,16 @@ public sealed partial class TrialDisburseEngine
                     fcTotalCurrentRefunds = 0.00m;
 
                     fsAPCode = "";
-                    fCaseNo = DbValue.GetString(fc01, "CaseNumber", true, false);
+                    fCaseNo = DbValue.GetString(claimRows, "CaseNumber", true, false);
                     fSToday = DelphiDate.DateToStr(fToday);
-                    fb02 = new SqlList();
-                    fb02.Clear();
+                    lookupSql = new SqlList();
+                    lookupSql.Clear();
                     // The four sub-selects each return one row of sums, and the cross join puts
                     // them into a single row:
-                    fb02.Add("select a.*, b.*, c.*, d.* from (");
-                    fb02.Add("select SecBalance = sum(amttopay + AccruedIntAmt - prinpdtodate - directamt),");
-                    fb02.Add("SecHeldAmt = sum(objamount),SecFixedPmts = sum(FixedPmtAmt),SecIntPd = sum(IntPdtoDate)");
-                    fb02.Add("FROM " + fTempSchema + "[TrialClaim" + fUserID + "]");
+                    lookupSql.Add("select a.*, b.*, c.*, d.* from (");
+                    lookupSql.Add("select SecBalance = sum(amttopay + AccruedIntAmt - prinpdtodate - directamt),");
+                    lookupSql.Add("SecHeldAmt = sum(objamount),SecFixedPmts = sum(FixedPmtAmt),SecIntPd = sum(IntPdtoDate)");
+                    lookupSql.Add("FROM " + fTempSchema + "[TrialClaim" + fUserID + "]");
                     string sql2 = "WHERE Caseid = '" + SqlText(fCaseNo) + "' AND HoldCode In (' ', 'S', 'O','Z')";
                     sql2 += " AND PmtSeq < '90'";
                     // The class list for the secured balance depends on settings. S and A are
@@ -443,45 +443,45 @@ public sealed partial class TrialDisburseEngine
                     sql2 += ") ";
                     sql2 += " AND (amttopay > 0) AND ((amttopay - prinpdtodate - directamt) > 0)";
                     sql2 += " AND (Splitcdsv = ''   OR Splitcdsv is null) ";
-                    fb02.Add(sql2);
-                    fb02.Add(") a, (");
-                    fb02.Add("select ");
-                    fb02.Add("TotalArrears = sum(ArrearsAmt),TotalFixed = sum(FixedPmtAmt)");
-                    fb02.Add("FROM " + fTempSchema + "[TrialClaim" + fUserID + "]");
-                    fb02.Add("WHERE Caseid = '" + SqlText(fCaseNo) + "' AND HoldCode In (' ', 'S', 'O')");
-                    fb02.Add("AND (" + fTempSchema + "[TrialClaim" + fUserID + "].StartPmtDate <= '" + SqlText(fSToday) + "')");
-                    fb02.Add("AND ArrearsAmt > 0 ");
+                    lookupSql.Add(sql2);
+                    lookupSql.Add(") a, (");
+                    lookupSql.Add("select ");
+                    lookupSql.Add("TotalArrears = sum(ArrearsAmt),TotalFixed = sum(FixedPmtAmt)");
+                    lookupSql.Add("FROM " + fTempSchema + "[TrialClaim" + fUserID + "]");
+                    lookupSql.Add("WHERE Caseid = '" + SqlText(fCaseNo) + "' AND HoldCode In (' ', 'S', 'O')");
+                    lookupSql.Add("AND (" + fTempSchema + "[TrialClaim" + fUserID + "].StartPmtDate <= '" + SqlText(fSToday) + "')");
+                    lookupSql.Add("AND ArrearsAmt > 0 ");
                     // Class C claims with AmtToPay = 0 still count toward arrears. They are
                     // ongoing fixed payments with no payoff amount.
-                    fb02.Add("AND ((  Classcd In ('C','L','A','P','S') AND PmtSeq < '90'");
-                    fb02.Add("AND (amttopay > 0) AND ((amttopay - prinpdtodate - directamt) > 0)");
-                    fb02.Add("  OR ( Classcd = 'C' AND PmtSeq < '90' AND (amttopay = 0)  )))");
-                    fb02.Add(") b, (");
-                    fb02.Add("select SecPrBalance = sum(amttopay - prinpdtodate - directamt)");
-                    fb02.Add("FROM " + fTempSchema + "[TrialClaim" + fUserID + "]");
-                    fb02.Add("WHERE Caseid = '" + SqlText(fCaseNo) + "' AND HoldCode In (' ', 'S', 'O')");
-                    fb02.Add("AND ((  Classcd In ('L','A','P','S') ");
+                    lookupSql.Add("AND ((  Classcd In ('C','L','A','P','S') AND PmtSeq < '90'");
+                    lookupSql.Add("AND (amttopay > 0) AND ((amttopay - prinpdtodate - directamt) > 0)");
+                    lookupSql.Add("  OR ( Classcd = 'C' AND PmtSeq < '90' AND (amttopay = 0)  )))");
+                    lookupSql.Add(") b, (");
+                    lookupSql.Add("select SecPrBalance = sum(amttopay - prinpdtodate - directamt)");
+                    lookupSql.Add("FROM " + fTempSchema + "[TrialClaim" + fUserID + "]");
+                    lookupSql.Add("WHERE Caseid = '" + SqlText(fCaseNo) + "' AND HoldCode In (' ', 'S', 'O')");
+                    lookupSql.Add("AND ((  Classcd In ('L','A','P','S') ");
                     if (fIncludeCInSecuredTotal != "N")
                     {
-                        fb02.Add("OR Classcd = 'C') ");
+                        lookupSql.Add("OR Classcd = 'C') ");
                     }
                     else
                     {
-                        fb02.Add(")");
+                        lookupSql.Add(")");
                     }
 
-                    fb02.Add(" AND PmtSeq < '90'");
-                    fb02.Add("AND (amttopay > 0) AND ((amttopay - prinpdtodate - directamt) > 0))");
-                    fb02.Add(") c, (");
-                    fb02.Add("select ConFixedPmts = sum(FixedPmtAmt)");
-                    fb02.Add("FROM " + fTempSchema + "[TrialClaim" + fUserID + "]");
-                    fb02.Add("WHERE Caseid = '" + SqlText(fCaseNo) + "' AND HoldCode In (' ', 'S', 'O','Z')");
-                    fb02.Add(" AND PmtSeq < '90'");
-                    fb02.Add("AND Classcd = 'C' ");
-                    fb02.Add(" AND (amttopay = 0)");
-                    fb02.Add(" AND (Splitcdsv = ''   OR Splitcdsv is null)) d");
+                    lookupSql.Add(" AND PmtSeq < '90'");
+                    lookupSql.Add("AND (amttopay > 0) AND ((amttopay - prinpdtodate - directamt) > 0))");
+                    lookupSql.Add(") c, (");
+                    lookupSql.Add("select ConFixedPmts = sum(FixedPmtAmt)");
+                    lookupSql.Add("FROM " + fTempSchema + "[TrialClaim" + fUserID + "]");
+                    lookupSql.Add("WHERE Caseid = '" + SqlText(fCaseNo) + "' AND HoldCode In (' ', 'S', 'O','Z')");
+                    lookupSql.Add(" AND PmtSeq < '90'");
+                    lookupSql.Add("AND Classcd = 'C' ");
+                    lookupSql.Add(" AND (amttopay = 0)");
+                    lookupSql.Add(" AND (Splitcdsv = ''   OR Splitcdsv is null)) d");
 
-                    adoRecordset = fSelectConnection.Execute(fb02.Text);
+                    adoRecordset = fSelectConnection.Execute(lookupSql.Text);
                     fcSecBalance = MiscFunctions.Decimal2(DbValue.GetCurrency(adoRecordset, "SecBalance", false));
                     fcSecHeldAmt = DbValue.GetCurrency(adoRecordset, "SecHeldAmt", false);
                     fcSecFixedPmts = DbValue.GetCurrency(adoRecordset, "SecFixedPmts", false);
@@ -523,9 +523,9 @@ public sealed partial class TrialDisburseEngine
                         sLastCaseYear = Pas.Copy(fCaseNo, 1, 2);
                     }
 
-                    fsDebtorName = DbValue.GetString(fc01, "DebtorName", true, false);
-                    fcCaseFundAvail = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "FundsAvail", false));
-                    fcCaseFundAvailUnsecured = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "FundsAvailUnsecured", false));
+                    fsDebtorName = DbValue.GetString(claimRows, "DebtorName", true, false);
+                    fcCaseFundAvail = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "FundsAvail", false));
+                    fcCaseFundAvailUnsecured = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "FundsAvailUnsecured", false));
                     // Unsecured funds can never exceed the total funds on hand or go below zero.
                     // For example, with FundsAvail 500 and FundsAvailUnsecured 700, the unsecured
                     // amount becomes 500.
@@ -545,7 +545,7 @@ public sealed partial class TrialDisburseEngine
                     }
 
                     fcAmtRemng = 0.00m;
-                    decimal fcTotObjectn = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalObjectn", false));
+                    decimal fcTotObjectn = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalObjectn", false));
                     // On a tax run or tax rerun, only the unsecured funds are disbursed. Otherwise
                     // those funds are taken out of the general pool.
                     if (fgbTaxRefundUnsecuredRerun && !fOptions.TaxRun || fOptions.TaxRun)
@@ -589,20 +589,20 @@ public sealed partial class TrialDisburseEngine
                         fcCaseFundAvail = 0.00m;
                     }
 
-                    fsPmtFreq = DbValue.GetString(fc01, "PmtFreq", true, false);
-                    fcPayPct = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "PayPct", false));
-                    fcPmtAmtTotal = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "PmtAmtTotal", false));
-                    fcBaseAmount = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "BaseAmt", false));
-                    fiTerm = DbValue.GetInteger(fc01, "Term", false);
-                    fcTotlBalDue = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalBalDue", false));
-                    fcTotlBalDueTRS = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalBalDueTRS", false));
-                    fcTotalDebt = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalDebt", false));
-                    decimal fcTotalIntPd1 = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalIntPd", false));
-                    fcTotalDisbursed = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalDisbursed", false));
-                    fcTotalPdDirect = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalPdDirect", false));
-                    fcTotalRcpts = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalRcpts", false));
-                    fcTotBaseAddtl = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "BaseAmt", false)) + MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "AddtlAmtToPay", false));
-                    fcTotalDuetoDate = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalDuetoDate", false));
+                    fsPmtFreq = DbValue.GetString(claimRows, "PmtFreq", true, false);
+                    fcPayPct = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "PayPct", false));
+                    fcPmtAmtTotal = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "PmtAmtTotal", false));
+                    fcBaseAmount = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "BaseAmt", false));
+                    fiTerm = DbValue.GetInteger(claimRows, "Term", false);
+                    fcTotlBalDue = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalBalDue", false));
+                    fcTotlBalDueTRS = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalBalDueTRS", false));
+                    fcTotalDebt = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalDebt", false));
+                    decimal fcTotalIntPd1 = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalIntPd", false));
+                    fcTotalDisbursed = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalDisbursed", false));
+                    fcTotalPdDirect = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalPdDirect", false));
+                    fcTotalRcpts = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalRcpts", false));
+                    fcTotBaseAddtl = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "BaseAmt", false)) + MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "AddtlAmtToPay", false));
+                    fcTotalDuetoDate = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalDuetoDate", false));
                     // A tax rerun outside the tax run ignores held objection amounts.
                     if (fgbTaxRefundUnsecuredRerun && !fOptions.TaxRun)
                     {
@@ -614,20 +614,20 @@ public sealed partial class TrialDisburseEngine
                         fcTotObjectn = 0.00m;
                     }
 
-                    fcTotalRefundAmt = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalRefundAmt", false));
-                    decimal fcTotalNoFeeAmt1 = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalNoFeeAmt", false));
-                    decimal fcTotalCurrentInt1 = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalCurrentInt", false));
-                    fcTotalUnsecuredBal = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalUnsecuredBal", false));
-                    MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalUnsecPaid", false));
-                    fgcMintoUnsecured = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "mintopayunsec", false));
-                    fcFundsHeldBack = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "fundsheldback", false));
-                    decimal fcTotPriorAccrInt = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalPriorAccruedInt", false));
-                    fsOkay2Pay = DbValue.GetString(fc01, "Okay2Pay", true, false);
-                    fcCurrRcpts = DbValue.GetCurrency(fc01, "CurrRcpts", false);
-                    fcRtnCaseMinAmt = DbValue.GetCurrency(fc01, "RetainCaseMinAmt", false);
-                    frFiledDate = DbValue.GetDateTime(fc01, "FiledDate", false);
-                    frConfirmedDate = DbValue.GetDateTime(fc01, "ConfirmDate", false);
-                    fConfirmCode = DbValue.GetString(fc01, "ConfirmCode", true, false);
+                    fcTotalRefundAmt = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalRefundAmt", false));
+                    decimal fcTotalNoFeeAmt1 = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalNoFeeAmt", false));
+                    decimal fcTotalCurrentInt1 = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalCurrentInt", false));
+                    fcTotalUnsecuredBal = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalUnsecuredBal", false));
+                    MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalUnsecPaid", false));
+                    fgcMintoUnsecured = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "mintopayunsec", false));
+                    fcFundsHeldBack = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "fundsheldback", false));
+                    decimal fcTotPriorAccrInt = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalPriorAccruedInt", false));
+                    fsOkay2Pay = DbValue.GetString(claimRows, "Okay2Pay", true, false);
+                    fcCurrRcpts = DbValue.GetCurrency(claimRows, "CurrRcpts", false);
+                    fcRtnCaseMinAmt = DbValue.GetCurrency(claimRows, "RetainCaseMinAmt", false);
+                    frFiledDate = DbValue.GetDateTime(claimRows, "FiledDate", false);
+                    frConfirmedDate = DbValue.GetDateTime(claimRows, "ConfirmDate", false);
+                    fConfirmCode = DbValue.GetString(claimRows, "ConfirmCode", true, false);
                     // With no funds and nothing held, the case is flagged as not disbursing. A
                     // non-month-end trial amount below can turn it back on.
                     if (fcCaseFundAvail <= 0.00m && fcTotObjectn <= 0.00m)
@@ -654,19 +654,19 @@ public sealed partial class TrialDisburseEngine
                         fConfirmCode = "C";
                     }
 
-                    frBarDate = DbValue.GetDateTime(fc01, "BarDate", false);
-                    frGovtBarDate = DbValue.GetDateTime(fc01, "GovtBarDate", false);
-                    sClosedDate = DelphiDate.DateToStr(DbValue.GetDateTime(fc01, "ClosedDate", false));
+                    frBarDate = DbValue.GetDateTime(claimRows, "BarDate", false);
+                    frGovtBarDate = DbValue.GetDateTime(claimRows, "GovtBarDate", false);
+                    sClosedDate = DelphiDate.DateToStr(DbValue.GetDateTime(claimRows, "ClosedDate", false));
                     // A missing closed date reads as day zero of the Delphi date system. It is
                     // replaced so the later comparison with 01/01/1985 fails and no
                     // receipts-after-close lookup is made.
                     if (sClosedDate == "12-30-1899")
                         sClosedDate = "01-01-1900";
 
-                    double fClmsOrderApprvdDate = DbValue.GetDateTime(fc01, "ClmsOrderApprvdDate", false);
-                    fsPendingStatus = DbValue.GetString(fc01, "PendingStatus", true, false);
-                    fsClosingStatus = DbValue.GetString(fc01, "ClosingStatus", true, false);
-                    fsCaseHoldStatus = DbValue.GetString(fc01, "HoldStatus", true, false);
+                    double fClmsOrderApprvdDate = DbValue.GetDateTime(claimRows, "ClmsOrderApprvdDate", false);
+                    fsPendingStatus = DbValue.GetString(claimRows, "PendingStatus", true, false);
+                    fsClosingStatus = DbValue.GetString(claimRows, "ClosingStatus", true, false);
+                    fsCaseHoldStatus = DbValue.GetString(claimRows, "HoldStatus", true, false);
                     // A case hold of 'N' means no hold. A retain-minimum of 9,999,999 or more, or
                     // a hold of 'Y', is treated as a full hold 'H'.
                     if (fsCaseHoldStatus == "N")
@@ -684,9 +684,9 @@ public sealed partial class TrialDisburseEngine
                         fsCaseHoldStatus = "H";
                     }
 
-                    fsCategory = DbValue.GetString(fc01, "Category", true, false);
-                    fsStatus = DbValue.GetString(fc01, "Status", true, false);
-                    fcAddtlAmt = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "AddtlAmtToPay", false));
+                    fsCategory = DbValue.GetString(claimRows, "Category", true, false);
+                    fsStatus = DbValue.GetString(claimRows, "Status", true, false);
+                    fcAddtlAmt = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "AddtlAmtToPay", false));
                     // Without a category, a case with a base amount is treated as 'C' and any
                     // other case as 'P'.
                     if (fsCategory == "")
@@ -792,16 +792,16 @@ public sealed partial class TrialDisburseEngine
                     // fbCClaimsExist records whether the case has any, and later base and close
                     // checks depend on it.
                     fbCClaimsExist = false;
-                    fb02.Clear();
-                    fb02.Add("select CArrAmount = sum( ArrearsAmt),CAmount = sum( FixedPmtAmt) ");
-                    fb02.Add("FROM " + fTempSchema + "[TrialClaim" + fUserID + "]");
+                    lookupSql.Clear();
+                    lookupSql.Add("select CArrAmount = sum( ArrearsAmt),CAmount = sum( FixedPmtAmt) ");
+                    lookupSql.Add("FROM " + fTempSchema + "[TrialClaim" + fUserID + "]");
                     sql2 = "WHERE Caseid = '" + SqlText(fCaseNo) + "' AND HoldCode In (' ', 'S', 'O')";
                     sql2 += "AND Classcd = 'C' AND ClmType In ('','M','R')";
                     sql2 += " AND ((amttopay = 0) OR ((amttopay - prinpdtodate - directamt) > 0))";
                     sql2 += "Group by Caseid";
-                    fb02.Add(sql2);
+                    lookupSql.Add(sql2);
 
-                    adoRecordset = fSelectConnection.Execute(fb02.Text);
+                    adoRecordset = fSelectConnection.Execute(lookupSql.Text);
                     if (!adoRecordset.Eof)
                     {
                         fgcCtotalamount = MiscFunctions.Decimal2(DbValue.GetCurrency(adoRecordset, "CAmount", false));
@@ -818,16 +818,16 @@ public sealed partial class TrialDisburseEngine
                     // Close" warning below for cases confirmed by code only.
                     fRClaimsExist = false;
                     fRefundBalance = 0.00m;
-                    fb02.Clear();
-                    fb02.Add("select rbal = sum(amttopay - prinpdtodate - directamt) ");
-                    fb02.Add("FROM " + fTempSchema + "[TrialClaim" + fUserID + "]");
+                    lookupSql.Clear();
+                    lookupSql.Add("select rbal = sum(amttopay - prinpdtodate - directamt) ");
+                    lookupSql.Add("FROM " + fTempSchema + "[TrialClaim" + fUserID + "]");
                     sql2 = "WHERE Caseid = '" + SqlText(fCaseNo) + "' AND HoldCode In (' ', 'S', 'O')";
                     sql2 += "AND Classcd = 'R'";
                     sql2 += " AND (amttopay = 0 OR (amttopay - prinpdtodate - directamt) > 0)";
                     sql2 += "Group by Caseid";
-                    fb02.Add(sql2);
+                    lookupSql.Add(sql2);
 
-                    adoRecordset = fSelectConnection.Execute(fb02.Text);
+                    adoRecordset = fSelectConnection.Execute(lookupSql.Text);
                     if (!adoRecordset.Eof)
                     {
                         fRefundBalance = MiscFunctions.Decimal2(DbValue.GetCurrency(adoRecordset, "rbal", false));
@@ -905,16 +905,16 @@ public sealed partial class TrialDisburseEngine
                     }
 
                     fcTotalHeldRlsd = 0.00m;
-                    fb02.Clear();
-                    fb02.Add("select ");
-                    fb02.Add("TotalHeldRlsd = sum(ObjAmount)");
-                    fb02.Add("FROM Claims");
-                    fb02.Add("WHERE Caseid = '" + SqlText(fCaseNo) + "'  ");
-                    fb02.Add(" AND HoldCode = ' ' ");
-                    adoRecordset = fSelectConnection.Execute(fb02.Text);
+                    lookupSql.Clear();
+                    lookupSql.Add("select ");
+                    lookupSql.Add("TotalHeldRlsd = sum(ObjAmount)");
+                    lookupSql.Add("FROM Claims");
+                    lookupSql.Add("WHERE Caseid = '" + SqlText(fCaseNo) + "'  ");
+                    lookupSql.Add(" AND HoldCode = ' ' ");
+                    adoRecordset = fSelectConnection.Execute(lookupSql.Text);
                     fcTotalHeldRlsd = DbValue.GetCurrency(adoRecordset, "TotalHeldRlsd", false);
                     adoRecordset.Close();
-                    fb02.Clear();
+                    lookupSql.Clear();
                     fgcTotalRcptsAfter = 0.00m;
                     fbTotalRcptsAfter = false;
                     fgSRcptsAfter = "";
@@ -929,10 +929,10 @@ public sealed partial class TrialDisburseEngine
                         }
 
                         fbClosing = true;
-                        fb02.Clear();
-                        fb02.Add("select Claimnumber,Splitcode,pmtseq,Creditor from Claims where Caseid = '" + SqlText(fCaseNo) + "' AND ClassCd = 'R'");
-                        fb02.Add(" ORder by Pmtseq,claimnumber");
-                        adoRecordset = fSelectConnection.Execute(fb02.Text);
+                        lookupSql.Clear();
+                        lookupSql.Add("select Claimnumber,Splitcode,pmtseq,Creditor from Claims where Caseid = '" + SqlText(fCaseNo) + "' AND ClassCd = 'R'");
+                        lookupSql.Add(" ORder by Pmtseq,claimnumber");
+                        adoRecordset = fSelectConnection.Execute(lookupSql.Text);
                         if (adoRecordset.Eof)
                         {
                             fsClmNum = "999";
@@ -948,7 +948,7 @@ public sealed partial class TrialDisburseEngine
                             fsCredNum = DbValue.GetString(adoRecordset, "Creditor", true, false);
                         }
 
-                        fb02.Clear();
+                        lookupSql.Clear();
                         adoRecordset.Close();
                         fgcTotalRcptsAfter = 0.00m;
                         fbTotalRcptsAfter = false;
@@ -967,34 +967,34 @@ public sealed partial class TrialDisburseEngine
                                 sBackOutDays = "-" + Pas.Trim(Pas.IntToStr(fBackOutNumDays));
                             }
 
-                            fb02.Add("select ");
-                            fb02.Add("TotalRcptsAfter = sum(a.rcpthistamt)  ,TotalFeeAfter = sum(RcptHistFeeTakenAmt)");
-                            fb02.Add("FROM (SELECT * FROM RcptsHist");
-                            fb02.Add("WHERE RcpthistCasekey = '" + SqlText(fCaseNo) + "' AND RcpthistTranDate > '" + SqlText(sClosedDate) + "' ");
-                            fb02.Add(" AND RcptHistTranDate < (DATEADD(day, " + sBackOutDays + ", '" + SqlText(fSToday) + "'))");
+                            lookupSql.Add("select ");
+                            lookupSql.Add("TotalRcptsAfter = sum(a.rcpthistamt)  ,TotalFeeAfter = sum(RcptHistFeeTakenAmt)");
+                            lookupSql.Add("FROM (SELECT * FROM RcptsHist");
+                            lookupSql.Add("WHERE RcpthistCasekey = '" + SqlText(fCaseNo) + "' AND RcpthistTranDate > '" + SqlText(sClosedDate) + "' ");
+                            lookupSql.Add(" AND RcptHistTranDate < (DATEADD(day, " + sBackOutDays + ", '" + SqlText(fSToday) + "'))");
                             if (fBackOutNumDays > 0)
                             {
-                                fb02.Add("UNION SELECT * FROM Rcptshist");
-                                fb02.Add("WHERE RcpthistCasekey = '" + SqlText(fCaseNo) + "'  AND RcpthistTranDate > '" + SqlText(sClosedDate) + "' ");
+                                lookupSql.Add("UNION SELECT * FROM Rcptshist");
+                                lookupSql.Add("WHERE RcpthistCasekey = '" + SqlText(fCaseNo) + "'  AND RcpthistTranDate > '" + SqlText(sClosedDate) + "' ");
 
-                                fb02.Add(") a");
-                                adoRecordset = fSelectConnection.Execute(fb02.Text);
+                                lookupSql.Add(") a");
+                                adoRecordset = fSelectConnection.Execute(lookupSql.Text);
                                 fgcTotalRcptsAfter = DbValue.GetCurrency(adoRecordset, "TotalRcptsAfter", false);
                                 fgcTotalFeeAfter = DbValue.GetCurrency(adoRecordset, "TotalFeeAfter", false);
                                 fbTotalRcptsAfter = true;
                                 fgSRcptsAfter = "R";
                                 adoRecordset.Close();
-                                fb02.Clear();
+                                lookupSql.Clear();
                             }
 
                             if (fConfirmCode == "U")
                             {
-                                fb02.Clear();
-                                fb02.Add("select ");
-                                fb02.Add("TotalDueTRS = sum(AmttoPay - Prinpdtodate - Directamt)");
-                                fb02.Add("FROM Claims");
-                                fb02.Add("WHERE Caseid = '" + SqlText(fCaseNo) + "' AND Pmtseq <= '" + SqlText(fSclmpmtseq) + "' AND Pmtseq <> '00'  and amttopay > 0 ");
-                                adoRecordset = fSelectConnection.Execute(fb02.Text);
+                                lookupSql.Clear();
+                                lookupSql.Add("select ");
+                                lookupSql.Add("TotalDueTRS = sum(AmttoPay - Prinpdtodate - Directamt)");
+                                lookupSql.Add("FROM Claims");
+                                lookupSql.Add("WHERE Caseid = '" + SqlText(fCaseNo) + "' AND Pmtseq <= '" + SqlText(fSclmpmtseq) + "' AND Pmtseq <> '00'  and amttopay > 0 ");
+                                adoRecordset = fSelectConnection.Execute(lookupSql.Text);
                                 fcTotlBalDueTRS = DbValue.GetCurrency(adoRecordset, "TotalDueTRS", false);
                                 adoRecordset.Close();
                             }
@@ -1141,11 +1141,11 @@ public sealed partial class TrialDisburseEngine
                                     decimal fcNonDelqRcpts = 0.00m;
                                     if (fsDelqUseAllRcpts == "")
                                     {
-                                        fb02.Add("select TotalNonDelqRcpts = sum(rcpthistamt) ");
-                                        fb02.Add("from rcptshist");
-                                        fb02.Add("join codeslist on rcpthistsrctype = rtrim(substring(codeskey, 5, 2))");
-                                        fb02.Add("WHERE RcpthistCasekey = '" + SqlText(fCaseNo) + "' and codeskey like 'CASH%' and codesaction in ('5') ");
-                                        adoRecordset = fSelectConnection.Execute(fb02.Text);
+                                        lookupSql.Add("select TotalNonDelqRcpts = sum(rcpthistamt) ");
+                                        lookupSql.Add("from rcptshist");
+                                        lookupSql.Add("join codeslist on rcpthistsrctype = rtrim(substring(codeskey, 5, 2))");
+                                        lookupSql.Add("WHERE RcpthistCasekey = '" + SqlText(fCaseNo) + "' and codeskey like 'CASH%' and codesaction in ('5') ");
+                                        adoRecordset = fSelectConnection.Execute(lookupSql.Text);
                                         fcNonDelqRcpts = DbValue.GetCurrency(adoRecordset, "TotalNonDelqRcpts", false);
                                         adoRecordset.Close();
                                     }
@@ -1328,7 +1328,7 @@ public sealed partial class TrialDisburseEngine
                         fcCaseFundAvail = 0.00m;
                         fbReadNext = true;
                         fbDisburse = false;
-                        goto Label3;
+                        goto NextRow;
                     }
 
                     fbAdeqProtExists = false;
@@ -1337,17 +1337,17 @@ public sealed partial class TrialDisburseEngine
                     // below depend on it.
                     if (fOptions.DisbUnconf)
                     {
-                        fb02.Clear();
-                        fb02.Add("select caseid");
-                        fb02.Add("FROM Claims");
-                        fb02.Add("WHERE Caseid = '" + SqlText(fCaseNo) + "' AND AdeqprotCode != ''");
-                        adoRecordset = fSelectConnection.Execute(fb02.Text);
+                        lookupSql.Clear();
+                        lookupSql.Add("select caseid");
+                        lookupSql.Add("FROM Claims");
+                        lookupSql.Add("WHERE Caseid = '" + SqlText(fCaseNo) + "' AND AdeqprotCode != ''");
+                        adoRecordset = fSelectConnection.Execute(lookupSql.Text);
                         if (!adoRecordset.Eof)
                         {
                             fbAdeqProtExists = true;
                         }
 
-                        fb02.Clear();
+                        lookupSql.Clear();
                         adoRecordset.Close();
                     }
 
@@ -1411,7 +1411,7 @@ public sealed partial class TrialDisburseEngine
                         fbReadNext = true;
                         fbDisburse = false;
                         fgbErr1 = true;
-                        goto Label3;
+                        goto NextRow;
                     }
 
                     fcAmtOverBase = 0.00m;
@@ -1570,7 +1570,7 @@ public sealed partial class TrialDisburseEngine
                             fsCaseHoldStatus = "S";
                             fbDisburse = false;
                             fgbBaseDisbExceeded = true;
-                            goto Label3;
+                            goto NextRow;
                         }
 
                         if (fcTotBaseAmt > 0.00m && (fcTotalRcpts - fcTotalRefundAmt) > fcTotBaseAmt && fUseCloseStatus == "Y" && fsClosingStatus != "Y")
@@ -1580,7 +1580,7 @@ public sealed partial class TrialDisburseEngine
                             fsCaseHoldStatus = "S";
                             fbDisburse = false;
                             fgbBaseDisbExceeded = true;
-                            goto Label3;
+                            goto NextRow;
                         }
 
                         if (fcTotlBalDueTRS < 0.00m)
@@ -1699,7 +1699,7 @@ public sealed partial class TrialDisburseEngine
                                     {
                                         fbReadNext = true;
                                         fbDisburse = false;
-                                        goto Label3;
+                                        goto NextRow;
                                     }
                                 }
 
@@ -1728,18 +1728,18 @@ public sealed partial class TrialDisburseEngine
 
                         sRefundModify = "";
                         fWkComp = 0.00m;
-                        fb02.Clear();
+                        lookupSql.Clear();
                         // The first refund claim with no hold decides whether the overage fee is
                         // reversed. When its modifier is 'X' and the trustee is not paid on closed
                         // cases, the fee on the overage is added back to the remaining funds. Its
                         // balance is read into fWkComp, where a zero balance becomes the unlimited
                         // sentinel, but nothing uses that value before it is overwritten.
-                        fb02.Add("select claimnumber, splitcode, classcd, classmodfy, balance = amttopay - prinpdtodate from claims  ");
-                        fb02.Add("WHERE Caseid = '" + SqlText(fCaseNo) + "'  ");
-                        fb02.Add("and classcd = 'R' AND HoldCode = ' '");
-                        fb02.Add("and (amttopay = 0 or amttopay - prinpdtodate > 0)");
+                        lookupSql.Add("select claimnumber, splitcode, classcd, classmodfy, balance = amttopay - prinpdtodate from claims  ");
+                        lookupSql.Add("WHERE Caseid = '" + SqlText(fCaseNo) + "'  ");
+                        lookupSql.Add("and classcd = 'R' AND HoldCode = ' '");
+                        lookupSql.Add("and (amttopay = 0 or amttopay - prinpdtodate > 0)");
 
-                        adoRecordset = fSelectConnection.Execute(fb02.Text);
+                        adoRecordset = fSelectConnection.Execute(lookupSql.Text);
                         if (!adoRecordset.Eof)
                         {
                             sRefundModify = DbValue.GetString(adoRecordset, "classmodfy", true, false);
@@ -1747,7 +1747,7 @@ public sealed partial class TrialDisburseEngine
                         }
 
                         adoRecordset.Close();
-                        fb02.Clear();
+                        lookupSql.Clear();
                         if (fWkComp == 0.0m)
                         {
                             fWkComp = 9999999.99m;
@@ -1850,25 +1850,25 @@ public sealed partial class TrialDisburseEngine
 
                 // The per-claim section runs for every row, including the first row of a case
                 // after the setup above.
-                fsClmPmtSeq = DbValue.GetString(fc01, "PmtSeq", true, false);
-                fClmClsCd = DbValue.GetString(fc01, "ClassCd", true, false);
-                fsClmDispCd = DbValue.GetString(fc01, "DispCode", true, false);
+                fsClmPmtSeq = DbValue.GetString(claimRows, "PmtSeq", true, false);
+                fClmClsCd = DbValue.GetString(claimRows, "ClassCd", true, false);
+                fsClmDispCd = DbValue.GetString(claimRows, "DispCode", true, false);
                 fcCurrIntAmt = 0.00m;
                 fcClmObjAmount = 0.0m;
                 fcCurrClmdisbmt = 0.00m;
                 fcClmAmtDue = 0.00m;
                 fcClmBalance = 0.00m;
                 fiClmPmtIdx = 0;
-                fsClmStatus = DbValue.GetString(fc01, "Status", true, false);
-                fsClmModify = DbValue.GetString(fc01, "ClassModfy", true, false);
-                fcClmAmtSched = DbValue.GetCurrency(fc01, "AmtOnSchedule", false);
-                fcClmAmtToPay = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "AmtToPay", false));
-                fcClmIntPdToDate = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "IntPdToDate", false));
-                fsClmNum = DbValue.GetString(fc01, "ClaimNumber", true, false);
-                fsCredNum = DbValue.GetString(fc01, "Creditor", true, false);
-                fsClmSplit = DbValue.GetString(fc01, "SplitCode", true, false);
-                fSpltCd = DbValue.GetString(fc01, "SplitCdSv", true, false);
-                fsClmPmtSeq = DbValue.GetString(fc01, "PmtSeq", true, false);
+                fsClmStatus = DbValue.GetString(claimRows, "Status", true, false);
+                fsClmModify = DbValue.GetString(claimRows, "ClassModfy", true, false);
+                fcClmAmtSched = DbValue.GetCurrency(claimRows, "AmtOnSchedule", false);
+                fcClmAmtToPay = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "AmtToPay", false));
+                fcClmIntPdToDate = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "IntPdToDate", false));
+                fsClmNum = DbValue.GetString(claimRows, "ClaimNumber", true, false);
+                fsCredNum = DbValue.GetString(claimRows, "Creditor", true, false);
+                fsClmSplit = DbValue.GetString(claimRows, "SplitCode", true, false);
+                fSpltCd = DbValue.GetString(claimRows, "SplitCdSv", true, false);
+                fsClmPmtSeq = DbValue.GetString(claimRows, "PmtSeq", true, false);
                 // A claim with no pay sequence is sent to 99, which is never paid.
                 if (fsClmPmtSeq == "")
                 {
@@ -1876,22 +1876,22 @@ public sealed partial class TrialDisburseEngine
                     AddToErrorList("W " + fsClmNum + "-" + fsClmSplit + " Claim Pay Seq not given");
                 }
 
-                fsClmHoldObj = DbValue.GetString(fc01, "HoldCode", true, false);
-                sClmTypeCode = DbValue.GetString(fc01, "ClmType", true, false);
+                fsClmHoldObj = DbValue.GetString(claimRows, "HoldCode", true, false);
+                sClmTypeCode = DbValue.GetString(claimRows, "ClmType", true, false);
                 fcClmObjAmount = 0.00m;
-                fcClmObjAmount = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "ObjAmount", false));
+                fcClmObjAmount = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "ObjAmount", false));
                 if (fcClmObjAmount < 0.00m)
                 {
                     fcClmObjAmount = 0.00m;
                 }
 
                 fcClmOrigObjAmount = fcClmObjAmount;
-                fcClmPrinPdToDate = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "PrinPdToDate", false));
-                fcClmArrearsAmt = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "ArrearsAmt", false));
-                fcClmIntRate = DbValue.GetCurrency(fc01, "IntRate", false);
-                fcClmFixedPmt = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "FixedPmtAmt", false));
-                fcClmInitPmt = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "InitialPmtAmt", false));
-                fcClmAccruedIntAmt = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "AccruedIntAmt", false));
+                fcClmPrinPdToDate = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "PrinPdToDate", false));
+                fcClmArrearsAmt = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "ArrearsAmt", false));
+                fcClmIntRate = DbValue.GetCurrency(claimRows, "IntRate", false);
+                fcClmFixedPmt = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "FixedPmtAmt", false));
+                fcClmInitPmt = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "InitialPmtAmt", false));
+                fcClmAccruedIntAmt = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "AccruedIntAmt", false));
                 if (fcClmAccruedIntAmt < 0.00m && fcClmIntPdToDate <= 0.00m)
                 {
                     fcClmAccruedIntAmt = 0.00m;
@@ -1902,13 +1902,13 @@ public sealed partial class TrialDisburseEngine
                     fcClmAccruedIntAmt = 0.00m;
                 }
 
-                frClmDateFiled = DbValue.GetDateTime(fc01, "DateFiled", false);
-                frStartPmtDate = DbValue.GetDateTime(fc01, "StartPmtDate", false);
-                frDisbPct = DbValue.GetReal(fc01, "DisbPct", false);
-                fcDirectAmt = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "DirectAmt", false));
-                fsClmNoFee = DbValue.GetString(fc01, "NoFee", true, false);
-                fsAPCode = DbValue.GetString(fc01, "AdeqProtCode", true, false);
-                decimal fTotalClmBalance = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalClaimBalance", false));
+                frClmDateFiled = DbValue.GetDateTime(claimRows, "DateFiled", false);
+                frStartPmtDate = DbValue.GetDateTime(claimRows, "StartPmtDate", false);
+                frDisbPct = DbValue.GetReal(claimRows, "DisbPct", false);
+                fcDirectAmt = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "DirectAmt", false));
+                fsClmNoFee = DbValue.GetString(claimRows, "NoFee", true, false);
+                fsAPCode = DbValue.GetString(claimRows, "AdeqProtCode", true, false);
+                decimal fTotalClmBalance = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalClaimBalance", false));
                 if (fTotalClmBalance <= 0.00m)
                 {
                     fcClmAccruedIntAmt = 0.00m;
@@ -1952,7 +1952,7 @@ public sealed partial class TrialDisburseEngine
                         AddToErrorList("T Okay To Pay not set");
                         fbReadNext = true;
                         fbDisburse = false;
-                        goto Label3;
+                        goto NextRow;
                     }
                 }
 
@@ -1963,7 +1963,7 @@ public sealed partial class TrialDisburseEngine
                 {
                     fbReadNext = true;
                     fbDisburse = false;
-                    goto Label3;
+                    goto NextRow;
                 }
 
                 if (!fbConfirmed && !fbClosing)
@@ -2222,19 +2222,19 @@ public sealed partial class TrialDisburseEngine
                             fcCurrIntAmt = 0.00m;
                             if (fsClmDispCd == "Q" && string.CompareOrdinal(fsClmPmtSeq, fPostConfAdeqProtSeq) > 0 && fcClmBalance > 0.00m)
                             {
-                                fb02.Clear();
-                                fb02.Add("select DDisbPrinamt,DDisbintamt");
+                                lookupSql.Clear();
+                                lookupSql.Add("select DDisbPrinamt,DDisbintamt");
                                 if (fOptions.MthEnd)
                                 {
-                                    fb02.Add(" From CurrDisburse  ");
+                                    lookupSql.Add(" From CurrDisburse  ");
                                 }
                                 else
                                 {
-                                    fb02.Add(" From " + fTempSchema + "[CurrDisburseWk" + fUserID + "]");
+                                    lookupSql.Add(" From " + fTempSchema + "[CurrDisburseWk" + fUserID + "]");
                                 }
 
-                                fb02.Add("WHERE DCaseNum = '" + SqlText(fCaseNo) + "' AND DClmnum = '" + SqlText(fsClmNum + fsClmSplit) + "'");
-                                adoRecordset = fSelectConnection.Execute(fb02.Text);
+                                lookupSql.Add("WHERE DCaseNum = '" + SqlText(fCaseNo) + "' AND DClmnum = '" + SqlText(fsClmNum + fsClmSplit) + "'");
+                                adoRecordset = fSelectConnection.Execute(lookupSql.Text);
                                 if (!adoRecordset.Eof)
                                 {
                                     fbAdeqProtExists = true;
@@ -2242,7 +2242,7 @@ public sealed partial class TrialDisburseEngine
                                     fcCurrIntAmt = MiscFunctions.Decimal2(DbValue.GetCurrency(adoRecordset, "DDisbIntamt", false));
                                 }
 
-                                fb02.Clear();
+                                lookupSql.Clear();
                                 adoRecordset.Close();
                             }
 
@@ -2394,11 +2394,11 @@ public sealed partial class TrialDisburseEngine
                                         if (fsCaseHoldStatus != "" || ((fsClmHoldObj == "O" || fsClmHoldObj == "S") && fsClosingStatus == ""))
                                         {
                                             WriteDisb(fsCredNum, fsCaseWork, fsClmNum + fsClmSplit, (fcClmObjAmount), 0.0m, fsClmHoldObj, fcClmArrearsAmt, fcClmAccruedIntAmt, "N", fgSRcptsAfter, fgcTotalFeeAfter);
-                                            goto Label3;
+                                            goto NextRow;
                                         }
 
                                         WriteDisb(fsCredNum, fsCaseWork, fsClmNum + fsClmSplit, (0.0m), 0.0m, fsClmHoldObj, fcClmArrearsAmt, fcClmAccruedIntAmt, "N", fgSRcptsAfter, fgcTotalFeeAfter);
-                                        goto Label3;
+                                        goto NextRow;
                                     }
                                 }
                             }
@@ -2662,10 +2662,10 @@ public sealed partial class TrialDisburseEngine
                 }
 
                 // Every path ends here. fix advances only for a claim that was staged.
-                Label3:
+                NextRow:
                 fbCaseFirstPassMade = true;
-                fc01.MoveNext();
-                if (fc01.Eof)
+                claimRows.MoveNext();
+                if (claimRows.Eof)
                 {
                     if (!fbReadNext)
                     {
@@ -2679,10 +2679,10 @@ public sealed partial class TrialDisburseEngine
                     }
                 }
 
-                if (!fc01.Eof)
+                if (!claimRows.Eof)
                 {
-                    fsClmPmtSeq = DbValue.GetString(fc01, "PmtSeq", true, false);
-                    fsCasekey = DbValue.GetString(fc01, "CaseNumber", true, false);
+                    fsClmPmtSeq = DbValue.GetString(claimRows, "PmtSeq", true, false);
+                    fsCasekey = DbValue.GetString(claimRows, "CaseNumber", true, false);
                 }
 
                 if (!fbReadNext)
@@ -2691,7 +2691,7 @@ public sealed partial class TrialDisburseEngine
                 }
 
                 fbReadNext = false;
-                if (fc01.Eof)
+                if (claimRows.Eof)
                 {
                     // At the end of the data, a sentinel case key forces the final group and case
                     // to close.
@@ -2735,7 +2735,7 @@ public sealed partial class TrialDisburseEngine
                 }
             }
 
-            fc01.Close();
+            claimRows.Close();
             // Pass one with the fee on receipts and no recalculation rebuilds the fee work table
             // from this run's no-fee ('X') payments. A single-case trial uses the shared table,
             // without a user suffix.
@@ -2747,114 +2747,114 @@ public sealed partial class TrialDisburseEngine
                     sFeeWorkId = "";
                 }
 
-                fb01.Clear();
-                fb01.Add("Insert into " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] (Casenumber,Amt,FeeAmt,FeeCode,Category,TranType,BaseExceeded,BasetoDisburseZero, FeeAfterClose) ");
-                fb01.Add("select dcasenum,Amt = sum(ddisbprinamt + DDisbIntAmt),");
+                sql.Clear();
+                sql.Add("Insert into " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] (Casenumber,Amt,FeeAmt,FeeCode,Category,TranType,BaseExceeded,BasetoDisburseZero, FeeAfterClose) ");
+                sql.Add("select dcasenum,Amt = sum(ddisbprinamt + DDisbIntAmt),");
                 // The fee is either the rate times the amount, or a gross-up: amount/(1−rate) −
                 // amount. For example, 90 at 10% gives 10.
                 if (fgSFeeMultnotDiv == "Y")
                 {
-                    fb01.Add("FeeAmt =round(convert(float, sum((ddisbprinamt + DDisbIntAmt)) * " + Pas.FloatToStr(fgRFeeRate) + "), 2), ");
+                    sql.Add("FeeAmt =round(convert(float, sum((ddisbprinamt + DDisbIntAmt)) * " + Pas.FloatToStr(fgRFeeRate) + "), 2), ");
                 }
                 else
                 {
-                    fb01.Add("FeeAmt =round(convert(float, (sum((ddisbprinamt + DDisbIntAmt))/(1.0 - " + Pas.FloatToStr(fgRFeeRate) + ")) - sum((ddisbprinamt + DDisbIntAmt))),2), ");
+                    sql.Add("FeeAmt =round(convert(float, (sum((ddisbprinamt + DDisbIntAmt))/(1.0 - " + Pas.FloatToStr(fgRFeeRate) + ")) - sum((ddisbprinamt + DDisbIntAmt))),2), ");
                 }
 
-                fb01.Add("DFee,Category,DTranType,BaseExceeded,BasetoDisburseZero, FeeAfterClose");
+                sql.Add("DFee,Category,DTranType,BaseExceeded,BasetoDisburseZero, FeeAfterClose");
 
                 if (fOptions.MthEnd)
                 {
-                    fb01.Add(" From CurrDisburse  ");
+                    sql.Add(" From CurrDisburse  ");
                 }
                 else
                 {
-                    fb01.Add(" From " + fTempSchema + "[CurrDisburseWk" + fUserID + "]");
+                    sql.Add(" From " + fTempSchema + "[CurrDisburseWk" + fUserID + "]");
                 }
 
-                fb01.Add(" JOIN " + fTempSchema + "Trialcase" + sFeeWorkId + " on dcasenum = Casenumber");
-                fb01.Add("  where dClass <> 'T' and dmodify = 'X' and dobjrfd = ''");
-                fb01.Add(" AND dPmtseq < '90' AND DTranType <> 'A'");
-                fb01.Add(" group by dcasenum,dfee, Category,DTranType,BaseExceeded,BasetoDisburseZero, FeeAfterClose order by dcasenum, dfee, Category,DTranType,BaseExceeded,BasetoDisburseZero, FeeAfterClose;");
+                sql.Add(" JOIN " + fTempSchema + "Trialcase" + sFeeWorkId + " on dcasenum = Casenumber");
+                sql.Add("  where dClass <> 'T' and dmodify = 'X' and dobjrfd = ''");
+                sql.Add(" AND dPmtseq < '90' AND DTranType <> 'A'");
+                sql.Add(" group by dcasenum,dfee, Category,DTranType,BaseExceeded,BasetoDisburseZero, FeeAfterClose order by dcasenum, dfee, Category,DTranType,BaseExceeded,BasetoDisburseZero, FeeAfterClose;");
                 // The ALTER runs in the same batch as the insert. Any error, such as the column
                 // already existing, is ignored.
                 try
                 {
-                    fb01.Add("Alter Table " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] add TotalBalance money");
-                    fSelectConnection.Execute(fb01.Text);
+                    sql.Add("Alter Table " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] add TotalBalance money");
+                    fSelectConnection.Execute(sql.Text);
                 }
                 catch
                 {
                 }
 
-                fb01.Clear();
+                sql.Clear();
                 // TotalBalance is the open balance of claims other than classes C, R and T, minus
                 // this run's payments to those claims.
-                fb01.Add("select  caseid,totalbalance= sum(amttopay - prinpdtodate - directamt) into #work1 from claims");
-                fb01.Add(" JOIN " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] on CaseId = CaseNumber ");
-                fb01.Add(" Where Classcd Not In ('C','R','T')  and holdcode = ''");
-                fb01.Add(" Group by Caseid;");
-                fb01.Add("update " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] set " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "].totalBalance = #work1.totalBalance from #work1");
-                fb01.Add(" Where Caseid = Casenumber;");
-                fb01.Add("select dcasenum,totalpaid = SUM(ddisbprinamt) into #work2 ");
+                sql.Add("select  caseid,totalbalance= sum(amttopay - prinpdtodate - directamt) into #work1 from claims");
+                sql.Add(" JOIN " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] on CaseId = CaseNumber ");
+                sql.Add(" Where Classcd Not In ('C','R','T')  and holdcode = ''");
+                sql.Add(" Group by Caseid;");
+                sql.Add("update " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] set " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "].totalBalance = #work1.totalBalance from #work1");
+                sql.Add(" Where Caseid = Casenumber;");
+                sql.Add("select dcasenum,totalpaid = SUM(ddisbprinamt) into #work2 ");
                 if (fOptions.MthEnd)
                 {
-                    fb01.Add(" From CurrDisburse  ");
+                    sql.Add(" From CurrDisburse  ");
                 }
                 else
                 {
-                    fb01.Add(" From " + fTempSchema + "[CurrDisburseWk" + fUserID + "]");
+                    sql.Add(" From " + fTempSchema + "[CurrDisburseWk" + fUserID + "]");
                 }
 
-                fb01.Add("  JOIN " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] on dcasenum = CaseNumber");
-                fb01.Add(" Where dClass Not In ('C','R','T')");
-                fb01.Add(" Group by dcasenum;");
-                fb01.Add("update " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] set " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "].TotalBalance = " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "].totalBalance - #work2.totalPaid from #work2");
-                fb01.Add(" Where dcasenum = Casenumber;");
+                sql.Add("  JOIN " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] on dcasenum = CaseNumber");
+                sql.Add(" Where dClass Not In ('C','R','T')");
+                sql.Add(" Group by dcasenum;");
+                sql.Add("update " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] set " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "].TotalBalance = " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "].totalBalance - #work2.totalPaid from #work2");
+                sql.Add(" Where dcasenum = Casenumber;");
 
                 try
                 {
-                    fb01.Add("Drop Table #work1; ");
-                    fb01.Add("Drop Table #work2;");
-                    fSelectConnection.Execute(fb01.Text);
+                    sql.Add("Drop Table #work1; ");
+                    sql.Add("Drop Table #work2;");
+                    fSelectConnection.Execute(sql.Text);
                 }
                 catch
                 {
                 }
                 finally
                 {
-                    fb01.Clear();
+                    sql.Clear();
                 }
 
-                fb01.Add("SELECT A.*, Fundsavail,TotalRcpts,BaseAmt,AddtlAmtToPay,TotalDisbursed,TotalDebt  ");
-                fb01.Add("From " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] AS A  ");
-                fb01.Add("JOIN " + fTempSchema + "[TrialCase" + sFeeWorkId + "] AS B On A.Casenumber = B.Casenumber ");
+                sql.Add("SELECT A.*, Fundsavail,TotalRcpts,BaseAmt,AddtlAmtToPay,TotalDisbursed,TotalDebt  ");
+                sql.Add("From " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] AS A  ");
+                sql.Add("JOIN " + fTempSchema + "[TrialCase" + sFeeWorkId + "] AS B On A.Casenumber = B.Casenumber ");
 
-                fc01 = fSelectConnection.Execute(fb01.Text);
-                while (!fc01.Eof)
+                claimRows = fSelectConnection.Execute(sql.Text);
+                while (!claimRows.Eof)
                 {
-                    fCaseNo = DbValue.GetString(fc01, "Casenumber", true, false);
-                    decimal fcAmt = DbValue.GetCurrency(fc01, "Amt", false);
-                    fcFeeAmt = DbValue.GetCurrency(fc01, "FeeAmt", false);
-                    DbValue.GetCurrency(fc01, "Fundsavail", false);
-                    string sFeeCode = DbValue.GetString(fc01, "FeeCode", true, false);
-                    DbValue.GetCurrency(fc01, "FeeAfterClose", false);
-                    fsCategory = DbValue.GetString(fc01, "Category", true, false);
-                    fcTotlBalDue = DbValue.GetCurrency(fc01, "totalBalance", false);
-                    fcTotalRcpts = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalRcpts", false));
-                    fcTotBaseAddtl = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "BaseAmt", false)) + MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "AddtlAmtToPay", false));
-                    fcTotalDisbursed = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalDisbursed", false));
-                    fcTotalDebt = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "TotalDebt", false));
-                    string sBaseToDisburseZero = DbValue.GetString(fc01, "BasetoDisburseZero", true, false);
-                    string sBaseExceeded = DbValue.GetString(fc01, "BaseExceeded", true, false);
+                    fCaseNo = DbValue.GetString(claimRows, "Casenumber", true, false);
+                    decimal fcAmt = DbValue.GetCurrency(claimRows, "Amt", false);
+                    fcFeeAmt = DbValue.GetCurrency(claimRows, "FeeAmt", false);
+                    DbValue.GetCurrency(claimRows, "Fundsavail", false);
+                    string sFeeCode = DbValue.GetString(claimRows, "FeeCode", true, false);
+                    DbValue.GetCurrency(claimRows, "FeeAfterClose", false);
+                    fsCategory = DbValue.GetString(claimRows, "Category", true, false);
+                    fcTotlBalDue = DbValue.GetCurrency(claimRows, "totalBalance", false);
+                    fcTotalRcpts = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalRcpts", false));
+                    fcTotBaseAddtl = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "BaseAmt", false)) + MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "AddtlAmtToPay", false));
+                    fcTotalDisbursed = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalDisbursed", false));
+                    fcTotalDebt = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "TotalDebt", false));
+                    string sBaseToDisburseZero = DbValue.GetString(claimRows, "BasetoDisburseZero", true, false);
+                    string sBaseExceeded = DbValue.GetString(claimRows, "BaseExceeded", true, false);
                     // The row's own case had receipts after close when its rows carry "R", the
                     // transaction type the run gives them then.
-                    string sTranType = DbValue.GetString(fc01, "TranType", true, false);
+                    string sTranType = DbValue.GetString(claimRows, "TranType", true, false);
                     fbTotalRcptsAfter = sTranType == "F" || sTranType == "R";
 
                     // The base figures are the row's own case's, taken afresh for each row, not
                     // those the last case of the run left behind.
-                    fcBaseAmount = MiscFunctions.Decimal2(DbValue.GetCurrency(fc01, "BaseAmt", false));
+                    fcBaseAmount = MiscFunctions.Decimal2(DbValue.GetCurrency(claimRows, "BaseAmt", false));
                     fcBaseToDisburse = sBaseToDisburseZero == "1" ? 0.00m : fcTotBaseAddtl - fcTotalDisbursed;
                     if (fcBaseAmount > 0.00m && fsCategory != "P")
                     {
@@ -2862,7 +2862,7 @@ public sealed partial class TrialDisburseEngine
                         fcTotalDisbursed -= fcFeeAmt;
                     }
 
-                    fb02.Clear();
+                    lookupSql.Clear();
                     // Cases whose base is not exceeded and that have no receipts-after-close get
                     // the standard fee.
                     if (fsCategory != "P" && !fbTotalRcptsAfter && fcBaseToDisburse == 0.00m && sBaseExceeded == "0")
@@ -2879,10 +2879,10 @@ public sealed partial class TrialDisburseEngine
 
                         fcFeeAmt = fcFeeCalc;
                         fcFeeAmt = MiscFunctions.Decimal2(fcFeeAmt);
-                        fb02.Add("Update  " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "]");
-                        fb02.Add("SET FeeAmt = '" + Pas.CurrToStr(fcFeeAmt) + "' ");
-                        fb02.Add("WHERE Casenumber = '" + SqlText(fCaseNo) + "' ");
-                        fSelectConnection.Execute(fb02.Text);
+                        lookupSql.Add("Update  " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "]");
+                        lookupSql.Add("SET FeeAmt = '" + Pas.CurrToStr(fcFeeAmt) + "' ");
+                        lookupSql.Add("WHERE Casenumber = '" + SqlText(fCaseNo) + "' ");
+                        fSelectConnection.Execute(lookupSql.Text);
                     }
                     else
                     {
@@ -2921,62 +2921,62 @@ public sealed partial class TrialDisburseEngine
                             fcFeeAmt = fcFeeWk;
                         }
 
-                        fb02.Add("Update  " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "]");
-                        fb02.Add("SET Amt = '" + Pas.CurrToStr(fcAmt) + "',FeeAmt = '" + Pas.CurrToStr(fcFeeAmt) + "' ");
-                        fb02.Add("WHERE Casenumber = '" + SqlText(fCaseNo) + "' ");
-                        fSelectConnection.Execute(fb02.Text);
+                        lookupSql.Add("Update  " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "]");
+                        lookupSql.Add("SET Amt = '" + Pas.CurrToStr(fcAmt) + "',FeeAmt = '" + Pas.CurrToStr(fcFeeAmt) + "' ");
+                        lookupSql.Add("WHERE Casenumber = '" + SqlText(fCaseNo) + "' ");
+                        fSelectConnection.Execute(lookupSql.Text);
                     }
 
-                    fc01.MoveNext();
+                    claimRows.MoveNext();
                 }
 
-                fc01.Close();
-                fb01.Clear();
-                fb01.Add("Select * from " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "]");
-                fc01 = fSelectConnection.Execute(fb01.Text);
-                if (!fc01.Eof)
+                claimRows.Close();
+                sql.Clear();
+                sql.Add("Select * from " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "]");
+                claimRows = fSelectConnection.Execute(sql.Text);
+                if (!claimRows.Eof)
                 {
                     fgbCalcPass1Done = true;
-                    fc01.Close();
-                    fb01.Clear();
+                    claimRows.Close();
+                    sql.Clear();
                 }
                 else
                 {
-                    fc01.Close();
-                    fb01.Clear();
+                    claimRows.Close();
+                    sql.Clear();
                     fgbCalcPass1Done = true;
                 }
 
-                fb01.Clear();
-                fb01.Add("Select * from " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "]");
-                fc01 = fSelectConnection.Execute(fb01.Text);
+                sql.Clear();
+                sql.Add("Select * from " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "]");
+                claimRows = fSelectConnection.Execute(sql.Text);
                 // The reworked fees are added back to the funds, and the trustee claim's principal
                 // paid is reduced. This pass is then marked done, and the loop runs a second pass
                 // on the adjusted figures.
-                if (!fc01.Eof)
+                if (!claimRows.Eof)
                 {
-                    fb01.Clear();
+                    sql.Clear();
                     if (Pas.Trim(fUserID) == "")
                     {
                         fSelectConnection.Execute("FeeOnReceiptUpdateReverse ");
                     }
                     else
                     {
-                        fb01.Clear();
-                        fb01.Add("SELECT Casenumber,FeeAmt= SUM(FeeAmt),FeeCode INTO #DisbXFeeSum from " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "]");
-                        fb01.Add(" group by Casenumber,FeeCode order by Casenumber,FeeCode;");
-                        fb01.Add("update " + fTempSchema + "[TrialCase" + sFeeWorkId + "] ");
-                        fb01.Add("set fundsavail = fundsavail + feeamt,TotalDisbursed = TotalDisbursed - feeamt from #DisbXFeeSum where");
-                        fb01.Add("#DisbXFeeSum.Casenumber  = " + fTempSchema + "[TrialCase" + sFeeWorkId + "].casenumber; ");
-                        fb01.Add("update  " + fTempSchema + "[TrialClaim" + fUserID + "] set prinpdtodate = prinpdtodate - feeamt ");
-                        fb01.Add("from  #DisbXFeeSum where #DisbXFeeSum.Casenumber = " + fTempSchema + "[TrialClaim" + sFeeWorkId + "].caseid and ");
-                        fb01.Add("'TRS' = " + fTempSchema + "[TrialClaim" + fUserID + "].claimnumber and '0' = " + fTempSchema + "[TrialClaim" + fUserID + "].splitcode; ");
-                        fb01.Add("Drop table #DisbXFeeSum");
-                        fSelectConnection.Execute(fb01.Text);
-                        fb01.Clear();
+                        sql.Clear();
+                        sql.Add("SELECT Casenumber,FeeAmt= SUM(FeeAmt),FeeCode INTO #DisbXFeeSum from " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "]");
+                        sql.Add(" group by Casenumber,FeeCode order by Casenumber,FeeCode;");
+                        sql.Add("update " + fTempSchema + "[TrialCase" + sFeeWorkId + "] ");
+                        sql.Add("set fundsavail = fundsavail + feeamt,TotalDisbursed = TotalDisbursed - feeamt from #DisbXFeeSum where");
+                        sql.Add("#DisbXFeeSum.Casenumber  = " + fTempSchema + "[TrialCase" + sFeeWorkId + "].casenumber; ");
+                        sql.Add("update  " + fTempSchema + "[TrialClaim" + fUserID + "] set prinpdtodate = prinpdtodate - feeamt ");
+                        sql.Add("from  #DisbXFeeSum where #DisbXFeeSum.Casenumber = " + fTempSchema + "[TrialClaim" + sFeeWorkId + "].caseid and ");
+                        sql.Add("'TRS' = " + fTempSchema + "[TrialClaim" + fUserID + "].claimnumber and '0' = " + fTempSchema + "[TrialClaim" + fUserID + "].splitcode; ");
+                        sql.Add("Drop table #DisbXFeeSum");
+                        fSelectConnection.Execute(sql.Text);
+                        sql.Clear();
                     }
 
-                    fc01.Close();
+                    claimRows.Close();
                     fgbCalcPass1Done = true;
                     fbCalcDone = false;
                 }
@@ -2986,30 +2986,30 @@ public sealed partial class TrialDisburseEngine
 
         if (!fbTaxRerunEmpty)
         {
-            fb01.Clear();
+            sql.Clear();
             if (Pas.Copy(fCaseNo, 1, 2) != sLastCaseYear && fOptions.MthEnd)
             {
                 WriteProgress("pTrlDisb", "Case Year - Complete " + Pas.Copy(fCaseNo, 1, 2));
             }
 
-            fb01.Add("Select * from " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] Order by Casenumber");
-            fc01 = fSelectConnection.Execute(fb01.Text);
-            fb01.Clear();
-            if (!fc01.Eof && Pas.Trim(fOptions.ToCase) != "")
+            sql.Add("Select * from " + fTempSchema + "[DisbXFeeWork" + sFeeWorkId + "] Order by Casenumber");
+            claimRows = fSelectConnection.Execute(sql.Text);
+            sql.Clear();
+            if (!claimRows.Eof && Pas.Trim(fOptions.ToCase) != "")
             {
                 PrintNoFeeAdjustments();
             }
 
             // Each reworked fee is written as a negative trustee row. A tax rerun skips this.
-            while (!fc01.Eof && !fgbTaxRefundUnsecuredRerun)
+            while (!claimRows.Eof && !fgbTaxRefundUnsecuredRerun)
             {
-                fCaseNo = DbValue.GetString(fc01, "Casenumber", true, false);
-                fcFeeAmt = DbValue.GetCurrency(fc01, "FeeAmt", false);
+                fCaseNo = DbValue.GetString(claimRows, "Casenumber", true, false);
+                fcFeeAmt = DbValue.GetCurrency(claimRows, "FeeAmt", false);
                 WriteDisb(fsTrusteeNum, fCaseNo, "TRS0", fcFeeAmt * -1, 0.0m, "", 0.0m, 0.0m, "X", "F", fgcTotalFeeAfter);
-                fc01.MoveNext();
+                claimRows.MoveNext();
             }
 
-            fc01.Close();
+            claimRows.Close();
         }
 
         FlagLessMin();
