@@ -1243,7 +1243,7 @@ public sealed partial class TrialDisburseEngine
                                                     if (fcWkObj > fcPmtAmtTotal && (fcWkObj >= fcAmtRemng - ((fcFwdIdx - 1.00m) * fcPmtAmtTotal) || fcTotalRcpts - fcNonDelqRcpts - fcTotalRefundAmt - fcTotalDuetoDate >= fcAmtRemng - (fcFwdIdx * fcPmtAmtTotal)))
                                                     {
                                                         fiFwdIdxWk = (int)decimal.Truncate(fcWkObj / fcPmtAmtTotal);
-                                                        fcWkObj = fcTotalRcpts - fcNonDelqRcpts - fcTotalRefundAmt - fcTotalDuetoDate - ((decimal)(fiFwdIdxWk + 1) * fcPmtAmtTotal);
+                                                        fcWkObj = fcTotalRcpts - fcNonDelqRcpts - fcTotalRefundAmt - fcTotalDuetoDate - ((fiFwdIdxWk + 1) * fcPmtAmtTotal);
                                                         if (fcWkObj > 0.00m && fcWkObj < fcPmtAmtTotal)
                                                         {
                                                             fcOverTotal = fcWkObj;

@@ -27,7 +27,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
         string sTerm = "0";
         string claimNumber, splitCode, payOrderNo, clmHoldCode, sClmClassModfy, sLastPayDate;
         string dispCode = "", adeqProtCode, confirmCode = "", recalFlag, category = "";
-        string sstartpmtdate = "", sTemp1, sTemp2, sArrears, sAccruedInt;
+        string sstartpmtdate = "", sTemp1, sBackOutDays, sArrears, sAccruedInt;
         decimal baseamt, fundsAvail, totalDisb, totalRefund, calcAmtToPay, totalSecuredBalance = decimal.Zero;
         decimal addtlAmtToPay, clmAmtToPay, intRate, clmFixedPmtAmt, directAmt, clmIntAmt, tmpObjAmt, arrMoPmtAmt;
         decimal totalToDisburse, tempvalue, adeqProtAmt, clmGradPmtAmt;
@@ -839,7 +839,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
             {
                 // This is a negative day offset for DATEADD. For example, 10 days gives "-10", and
                 // the window is the 10 days before today up to today.
-                sTemp2 = "-" + Pas.Trim(Pas.IntToStr(fBackOutNumDays));
+                sBackOutDays = "-" + Pas.Trim(Pas.IntToStr(fBackOutNumDays));
 
                 builder.Clear();
                 builder.Add("SELECT TWCaseNum,TWHistTot=sum(TWPrincipalAmt + TwInterestAmt - TWTruFee)");
@@ -847,7 +847,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
                 // Creditor refunds ('50') in the window that are not on hold are taken off funds
                 // available and added to objections.
                 builder.Add("WHERE TWDate between ");
-                builder.Add("(DATEADD(day, " + sTemp2 + ", '" + fSToday + "'))");
+                builder.Add("(DATEADD(day, " + sBackOutDays + ", '" + fSToday + "'))");
                 builder.Add("AND '" + fSToday + "'");
                 builder.Add("AND TWCaseNum = CaseNumber");
                 builder.Add("AND TWTypeFunds = '50'");
@@ -891,12 +891,12 @@ public sealed partial class TrialDisburseEngine : IDisposable
                 // Clmfundsheldback is added here but nothing fills it in this method.
                 fExecConnection.Execute(sqlText);
 
-                sTemp2 = "-" + Pas.Trim(Pas.IntToStr(fBackOutNumDays));
+                sBackOutDays = "-" + Pas.Trim(Pas.IntToStr(fBackOutNumDays));
                 builder.Clear();
                 builder.Add("SELECT TWCaseNum,TWClaimnum,TWHistTot = (TWPrincipalAmt + TwInterestAmt - TWTruFee)");
                 builder.Add("INTO #TWHistSumRmvH FROM TranInput,Casemaster");
                 builder.Add("WHERE TWDate between ");
-                builder.Add("(DATEADD(day, " + sTemp2 + ", '" + fSToday + "'))");
+                builder.Add("(DATEADD(day, " + sBackOutDays + ", '" + fSToday + "'))");
                 builder.Add("AND '" + fSToday + "'");
                 builder.Add("AND TWCaseNum = CaseNumber");
                 builder.Add("AND TWTypeFunds = '50'");
@@ -1519,7 +1519,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
                                 }
                             }
 
-                            tempvalue = tempvalue + decimal.One + (decimal)fInterestStartAdjustment;
+                            tempvalue = tempvalue + decimal.One + fInterestStartAdjustment;
                             clmIntAmt = tempvalue * clmIntAmt;
                         }
                     }
