@@ -77,7 +77,7 @@ public sealed class DisplayReportPrinter
         // 8 and 2 decimals.
         _printer.PrintRight(
             ((unitX - 2) * UnitPt) / 72.0,
-            MiroZo.Server.TrialDisbursement.Support.Pas.FormatN((double)value, 8, 2));
+            Pas.FormatN((double)value, 8, 2));
     }
 
     private void Line()
@@ -100,12 +100,11 @@ public sealed class DisplayReportPrinter
         _yPt += LineHeightPt;
 
         Text(150, "Page ", bold: true);
-        Text(160, MiroZo.Server.TrialDisbursement.Support.Pas.IntToStr(_pageNum), bold: true);
+        Text(160, Pas.IntToStr(_pageNum), bold: true);
         _yPt += LineHeightPt;
 
         Text(50, "Trial Disbursement", bold: true);
-        Text(150, MiroZo.Server.TrialDisbursement.Support.DelphiDate.DateToStr(
-            MiroZo.Server.TrialDisbursement.Support.DelphiDate.Today), bold: true);
+        Text(150, DelphiDate.DateToStr(DelphiDate.Today), bold: true);
         Text(130, data.UserId, bold: true);
         _yPt += 25.6;
 
@@ -114,7 +113,7 @@ public sealed class DisplayReportPrinter
 
         Text(5, data.CaseNo, bold: true);
         Text(20, data.DebtorName, bold: true);
-        Text(BottomStopPt, "Avail=", bold: true);
+        Text(60, "Avail=", bold: true);
         PrintRtAdj(85, data.InitialOnHand);
 
         Text(90, "Held=", bold: true);
@@ -134,8 +133,7 @@ public sealed class DisplayReportPrinter
         // A date of zero or less is treated as unset, so only the label prints.
         if (data.ConfirmedDate > 0.0)
         {
-            Text(70, MiroZo.Server.TrialDisbursement.Support.DelphiDate
-                .DateToStr(data.ConfirmedDate), bold: true);
+            Text(70, DelphiDate.DateToStr(data.ConfirmedDate), bold: true);
         }
 
         Text(85, "Addtl Amt=", bold: true);
@@ -288,7 +286,7 @@ public sealed class DisplayReportPrinter
             }
             else
             {
-                PrintRtAdj(BottomStopPt, (decimal)prinAmt);
+                PrintRtAdj(60, (decimal)prinAmt);
                 PrintRtAdj(77, (decimal)intAmt);
                 PrintRtAdj(96, (decimal)(prinAmt + intAmt));
             }
@@ -327,7 +325,7 @@ public sealed class DisplayReportPrinter
 
         _yPt += LineHeightPt;
         Text(20, "Total", bold: false);
-        PrintRtAdj(BottomStopPt, revPrinTot);
+        PrintRtAdj(60, revPrinTot);
         PrintRtAdj(77, revAccruTot);
 
         Text(125, "Undisbursed");
@@ -337,14 +335,14 @@ public sealed class DisplayReportPrinter
         _yPt += LineHeightPt;
 
         Text(20, "Total Held");
-        PrintRtAdj(BottomStopPt, bkPrinTot);
+        PrintRtAdj(60, bkPrinTot);
         PrintRtAdj(77, bkAccruTot);
         _yPt += LineHeightPt;
 
         Text(20, "Total Disbursed After");
         // The running disbursed total is this run's ordinary principal and interest, plus the
         // earlier total, plus the TRS0 amount.
-        PrintRtAdj(BottomStopPt, revPrinTot + revAccruTot + data.PreTotDisb + ddTrs0Tot);
+        PrintRtAdj(60, revPrinTot + revAccruTot + data.PreTotDisb + ddTrs0Tot);
 
         if (errorList is not null)
         {

@@ -222,8 +222,8 @@ public sealed class SAPrintCanvas : IDisposable
 
         // A band 0.25 inch tall gives 36 units. The result is at least 1, and swapped top and
         // bottom give the same value.
-        var thicknessPdfUnits = System.Math.Max(1,
-            (int)System.Math.Round(System.Math.Abs(bottom - top) * PointsPerInch / PointsPerThicknessUnit));
+        var thicknessPdfUnits = Math.Max(1,
+            (int)Math.Round(Math.Abs(bottom - top) * PointsPerInch / PointsPerThicknessUnit));
         _canvas.Line(left, right, 0, thicknessPdfUnits);
 
         VPosition(saved);
