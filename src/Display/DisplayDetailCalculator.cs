@@ -65,32 +65,32 @@ public sealed class DisplayDetailCalculator
         // Latch only: a later row with an empty pendingstatus leaves the flag true.
         if (!pendingIsEmpty) ClosingStatusY |= true;
 
-        var claimNo = input.ClaimNumber;    // L9758:   ClaimNo = rs.Fields("ClaimNumber")
-        var creditorNo = input.CreditorNumber; // L9759
-        var name = input.CreditorName;      // L9760 (prefer name)
+        var claimNo = input.ClaimNumber;
+        var creditorNo = input.CreditorNumber;
+        var name = input.CreditorName;
         // An empty creditor name falls back to the petition name, which may itself be empty.
-        if (name == string.Empty) name = input.CreditorPetitionName;     // L9761-9763
+        if (name == string.Empty) name = input.CreditorPetitionName;
         var fundsToClerk = input.FundsToClerk;
         // Funds to the clerk override any creditor or petition name, and also block the DEBTOR
         // relabel below.
-        if (fundsToClerk == "1") name = "CLERK of COURT"; // L9765-9767
-        var princDisb = input.DisbursedPrincipal;   // L9768 (double)
-        var intDisb = input.DisbursedInterest;   // L9769 (double)
-        var refunds = input.Arrears;                // L9770 drdArrears
-        var intAcc = input.AccruedInterest;     // L9771 DAccruInt
+        if (fundsToClerk == "1") name = "CLERK of COURT";
+        var princDisb = input.DisbursedPrincipal;
+        var intDisb = input.DisbursedInterest;
+        var refunds = input.Arrears;
+        var intAcc = input.AccruedInterest;
         var objRfd = input.Obj;
         var cls = input.Class;
         var mod = input.Modify;
         var pay = input.Seq;
         var amtToPay = input.AmtToPay;
-        var direct = input.DirectAmt;       // L9779 siDirectAddBackAmt
-        var prinPdToDate = input.PrinPdToDate;   // L9781 cprinpaid
+        var direct = input.DirectAmt;
+        var prinPdToDate = input.PrinPdToDate;
         var fee = input.Fee;
 
         // For O and S rows the interest joins principal before the shortage is taken, so the
         // shortage sees the combined amount. Example: principal 100 and interest 5 become
         // principal 105 and interest 0.
-        if (objRfd == "O" || objRfd == "S")        // L9782-9789: O/S fold interest into principal, zero interest
+        if (objRfd == "O" || objRfd == "S")   // O/S fold interest into principal, zero interest
         {
             princDisb += intDisb;
             intDisb = 0.0;                         // Irrpt
@@ -98,16 +98,16 @@ public sealed class DisplayDetailCalculator
 
         // Shortage = amount to pay - principal paid to date - this principal - direct amount.
         // Example: 1000 - 600 - 105 - 50 = 245. A negative result is kept as it stands.
-        var shortage = (double)amtToPay - (double)prinPdToDate - princDisb - direct;   // L9790
+        var shortage = (double)amtToPay - (double)prinPdToDate - princDisb - direct;
 
-        if (creditorNo == "DEBTOR" && fundsToClerk != "1")   // L9791-L9792
+        if (creditorNo == "DEBTOR" && fundsToClerk != "1")
         {
             name = "DEBTOR: " + _debtorName;
         }
 
         // Held O/S amounts go only to the held totals, never to the disbursed, no-fee or
         // trustee-fee sums.
-        if (objRfd == "O" || objRfd == "S")        // L9793-9800: held rows accumulate apart
+        if (objRfd == "O" || objRfd == "S")   // held rows accumulate apart
         {
             cTotalHeld += (decimal)princDisb;
             cTotalIntH += (decimal)intDisb;
@@ -116,27 +116,27 @@ public sealed class DisplayDetailCalculator
         {
             if (cls != "T")
             {
-                cTotalDisb += (decimal)princDisb;     // L9804
+                cTotalDisb += (decimal)princDisb;
             }
             else                                   // T: running fee sum
             {
                 // A T row's principal counts twice: once in the fee sum and once in the principal
                 // total. TotalDisbursed adds cTotalDisbTRS again, so the fee appears there on top
                 // of the principal total.
-                cTotalDisbTRS += princDisb;           // L9808
-                cTotalDisb += (decimal)princDisb;     // L9809
+                cTotalDisbTRS += princDisb;
+                cTotalDisb += (decimal)princDisb;
             }
 
-            cTotalInt += (decimal)intDisb;            // L9810
+            cTotalInt += (decimal)intDisb;
 
             // A row counts as no-fee when it is class C without modify F, modify X, class T, or
             // class R whose fee flag is not Y.
             if ((cls == "C" && mod != "F") || mod == "X" || cls == "T" || (cls == "R" && fee != "Y"))
             {
-                cTotalNoFeeDisb += (decimal)(princDisb + intDisb);   // L9812-9814
+                cTotalNoFeeDisb += (decimal)(princDisb + intDisb);
             }
 
-            if (cls == "T")                            // L9815
+            if (cls == "T")
             {
                 cTrusteeFee += (decimal)princDisb;
             }
@@ -145,61 +145,61 @@ public sealed class DisplayDetailCalculator
         string payeeName;
         // A negative T-class principal is a fee reversal, so the payee label replaces the creditor
         // name.
-        if (princDisb < 0 && cls == "T")               // L9817 -> L9819
+        if (princDisb < 0 && cls == "T")
         {
-            payeeName = "Reversed Fee Included in Refund";   // L9819
+            payeeName = "Reversed Fee Included in Refund";
         }
         else
         {
-            payeeName = Pas.TrimRight(name);           // L9821
+            payeeName = Pas.TrimRight(name);
         }
 
         // P rows show as liens but still accumulate as disbursed, unlike O and S.
-        var isLien = objRfd == "S" || objRfd == "O" || objRfd == "P";   // L9822
+        var isLien = objRfd == "S" || objRfd == "O" || objRfd == "P";
 
         decimal? shortageDisplay;
         var showAmtToPay = false;
         // The shortage is shown for any class except T when the amount to pay is positive.
-        if ((cls != "T" && cls != "C" && amtToPay > 0) || (cls == "C" && amtToPay > 0))   // L9837
+        if ((cls != "T" && cls != "C" && amtToPay > 0) || (cls == "C" && amtToPay > 0))
         {
-            shortageDisplay = (decimal)shortage;       // L9838
+            shortageDisplay = (decimal)shortage;
         }
-        else if (cls == "C" && amtToPay == 0)          // L9841
+        else if (cls == "C" && amtToPay == 0)
         {
             // Class C with zero to pay shows no number; ShowAmountToPay carries the "None" case
             // instead.
-            shortageDisplay = null;                    // L9842 "None"
-            showAmtToPay = true;                       // L9843
+            shortageDisplay = null;   // "None"
+            showAmtToPay = true;
         }
         else
         {
             // This covers T rows and any row with a negative amount to pay.
-            shortageDisplay = null;                    // L9846 blank
+            shortageDisplay = null;   // blank
         }
 
         var row = new DisplayRow(
             ClaimNumber: claimNo,
             CreditorName: payeeName,
-            Principal: (decimal)princDisb,            // L9828
-            Interest: (decimal)intDisb,               // L9831
-            Disbursed: (decimal)(princDisb + intDisb),   // L9834
+            Principal: (decimal)princDisb,
+            Interest: (decimal)intDisb,
+            Disbursed: (decimal)(princDisb + intDisb),
             IsLien: isLien,
             Obj: objRfd,
             Class: cls,
             Modify: mod,
             Seq: pay,
-            Shortage: shortageDisplay,                 // L9838/L9842/L9846
-            ShowAmountToPay: showAmtToPay,             // L9843
-            RowPrinArrears: (decimal)refunds,          // array drdArrears(L9848)
-            RowAccruedInterest: (decimal)intAcc);      // array DAccruInt(L9849)
+            Shortage: shortageDisplay,
+            ShowAmountToPay: showAmtToPay,
+            RowPrinArrears: (decimal)refunds,
+            RowAccruedInterest: (decimal)intAcc);
 
         _rows.Add(row);
         return row;
     }
 
     /// <summary>
-    /// The <c>FillDisbursements</c> <c>AssignDetailHeaderTotals</c> calls (L9853-L9860): the fee-on-receipts
-    /// net undisbursed funds pair (L9861-L9865) and <c>TotDisbs</c> on one <see cref="DisplayTotals"/>.
+    /// The <c>FillDisbursements</c> <c>AssignDetailHeaderTotals</c> calls: the fee-on-receipts
+    /// net undisbursed funds pair and <c>TotDisbs</c> on one <see cref="DisplayTotals"/>.
     /// </summary>
     public DisplayTotals Totals(decimal preTotDisb, decimal beginFunds, int trusteeFeeOnReceipts)
     {
@@ -207,17 +207,17 @@ public sealed class DisplayDetailCalculator
         // With fee-on-receipts (1) the T-class fee sum is added back to the undisbursed funds.
         // Example: begin 2000, held 105, disbursed 800, interest 20, fee 40 gives
         // 2000-105-800-20+40 = 1115. Any other value gives 1075.
-        if (trusteeFeeOnReceipts == 1)                 // L9861: net includes cTotalDisbTRS add-back
+        if (trusteeFeeOnReceipts == 1)   // net includes cTotalDisbTRS add-back
             undisbursed = beginFunds - cTotalHeld - cTotalIntH - cTotalDisb - cTotalInt + (decimal)cTotalDisbTRS;
         else
-            undisbursed = beginFunds - cTotalHeld - cTotalIntH - cTotalDisb - cTotalInt;   // L9865
+            undisbursed = beginFunds - cTotalHeld - cTotalIntH - cTotalDisb - cTotalInt;
 
         return new DisplayTotals(
-            TotalPrincipal: cTotalDisb,                            // L9856
-            TotalInterest: cTotalInt,                              // L9857
-            TotalHeldPrincipal: cTotalHeld,                        // L9858
-            TotalHeldInterest: cTotalIntH,                         // L9859
-            TotalDisbursed: cTotalDisb + cTotalInt + preTotDisb + (decimal)cTotalDisbTRS,   // L9860 TotDisbs
+            TotalPrincipal: cTotalDisb,
+            TotalInterest: cTotalInt,
+            TotalHeldPrincipal: cTotalHeld,
+            TotalHeldInterest: cTotalIntH,
+            TotalDisbursed: cTotalDisb + cTotalInt + preTotDisb + (decimal)cTotalDisbTRS,   // TotDisbs
             Undisbursed: undisbursed);
     }
 }

@@ -2,7 +2,7 @@ namespace MiroZo.Server.TrialDisbursement.Display;
 
 /// <summary>
 /// The computed totals object replacing the legacy <c>AssignDetailHeaderTotals</c> sub
-/// (<c>DetailPDFWriter.bas</c> L543) and its six out-params. <see cref="TotalDisbursed"/> is the
+/// (<c>DetailPDFWriter.bas</c>) and its six out-params. <see cref="TotalDisbursed"/> is the
 /// <c>TotalPrincipal + TotalInterest + PreTotDisb + TotalDisbursedTrusteeFee</c> sum.
 /// </summary>
 public sealed record DisplayTotals(

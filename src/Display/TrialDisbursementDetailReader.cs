@@ -87,7 +87,7 @@ public sealed class TrialDisbursementDetailReader
 
         // The ordering by claim number sets the order of Rows and of the running accumulation.
         rs = connection.Execute(items.Text);
-        while (!rs.Eof)               // L9754 loop
+        while (!rs.Eof)
         {
             // Field names are matched case-insensitively, so "CredPEtnName" and "DArrears" resolve
             // to the columns selected above.
