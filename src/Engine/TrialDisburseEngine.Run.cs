@@ -1238,7 +1238,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
 
                 if (frStartPmtDate > 0.0)
                     sTemp1 = DelphiDate.DateToStr(frStartPmtDate);
-                else if ((string.CompareOrdinal(Pas.Trim(sstartpmtdate), "") > 0) && (fsUseDStartPmtDate == "Y") && (fArrearsDefault == "F"))
+                else if ((Pas.Trim(sstartpmtdate) != "") && (fsUseDStartPmtDate == "Y") && (fArrearsDefault == "F"))
                     sTemp1 = sstartpmtdate;
                 else if (arrearsStartDate > 0.0)
                     sTemp1 = DelphiDate.DateToStr(arrearsStartDate);
@@ -1523,7 +1523,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
                             clmIntAmt = tempvalue * clmIntAmt;
                         }
                     }
-                    else if ((fcClmAccruedIntAmt == decimal.Zero) && (string.CompareOrdinal(Pas.Copy(sLastPayDate, 1, 2), "") > 0) && (DelphiDate.StrToDate(sLastPayDate) > startIntDate))
+                    else if ((fcClmAccruedIntAmt == decimal.Zero) && (Pas.Copy(sLastPayDate, 1, 2) != "") && (DelphiDate.StrToDate(sLastPayDate) > startIntDate))
                     {
                         // When interest has been paid before, it runs from the last payment date,
                         // with at least one month. A payment within 45 days counts as one month.
@@ -1535,7 +1535,7 @@ public sealed partial class TrialDisburseEngine : IDisposable
 
                         clmIntAmt = tempvalue * clmIntAmt;
                     }
-                    else if ((fcClmIntPdToDate == decimal.Zero) && (Pas.Copy(sLastPayDate, 1, 2) == "") && (string.CompareOrdinal(sTemp1, "") > 0) && (fcClmAccruedIntAmt == decimal.Zero))
+                    else if ((fcClmIntPdToDate == decimal.Zero) && (Pas.Copy(sLastPayDate, 1, 2) == "") && (sTemp1 != "") && (fcClmAccruedIntAmt == decimal.Zero))
                     {
                         tempvalue = MiscFunctions.MthDiff(sTemp1, DelphiDate.DateToStr(rundate), fInterestUseStartDay);
                         if (tempvalue == decimal.Zero)

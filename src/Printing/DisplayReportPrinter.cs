@@ -200,11 +200,11 @@ public sealed class DisplayReportPrinter
         }
         using AdoRecordset q = connection.Execute(query.Text);
 
-        decimal bkPrinTot = default;
-        decimal bkAccruTot = default;
-        decimal revPrinTot = default;
-        decimal revAccruTot = default;
-        decimal ddTrs0Tot = default;
+        decimal bkPrinTot = 0m;
+        decimal bkAccruTot = 0m;
+        decimal revPrinTot = 0m;
+        decimal revAccruTot = 0m;
+        decimal ddTrs0Tot = 0m;
 
         while (!q.Eof)
         {
